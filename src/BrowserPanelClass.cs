@@ -174,7 +174,7 @@ namespace SYRIREL
 						break;
 					case CommandType.AddFavorite:
 						string inURL = Browser2.Source.IsFile ?
-							Uri.UnescapeDataString(Browser2.Source.AbsolutePath).Replace("/", "\\") : Browser2.Source.AbsoluteUri;
+							Uri.UnescapeDataString(Browser2.Source.AbsolutePath).Replace('/', Path.DirectorySeparatorChar) : Browser2.Source.AbsoluteUri;
 						NewFavorite(GetFavoriteFileTitle(), inURL);
 						break;
 					case CommandType.NavigateBrowser: Navigate(); break;

@@ -67,10 +67,10 @@ namespace SYRIREL
 					if ((s = FileTool.MySelectFolder(s)) != null)
 					{
 						// 親子判定
-						string stemp = s + "\\";
+						string stemp = s + System.IO.Path.DirectorySeparatorChar;
 						foreach (ListViewItem item in LV.Items)
 						{
-							string s2 = ((FileNode)item.Tag).FullPath + "\\";
+							string s2 = ((FileNode)item.Tag).FullPath + System.IO.Path.DirectorySeparatorChar;
 							if (s2.StartsWith(stemp) || (stemp.StartsWith(s2)))
 							{
 								MessageBox.Show("登録済みルートと重なりがあるので新規登録できません", "エラー", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);

@@ -102,7 +102,7 @@ namespace SYRIREL
                 {
                     if (argp.FileName.Length > 0)
                     {
-                        argstr = String.Format("{0}\\{1}", argp.FileName, argstr);
+                        argstr = String.Format("{0}{1}{2}", argp.FileName.TrimEnd(Path.DirectorySeparatorChar), Path.DirectorySeparatorChar, argstr);
                     }
                 }
                 return argstr;

@@ -112,7 +112,7 @@ namespace SYRIREL
 					FileNode f = inFiles[i];
 					if ((inFiles[i] != null) && f.IsFolder)
 					{
-						string fp = f.FullPath + "\\";
+						string fp = f.FullPath + Path.DirectorySeparatorChar;
 						for (int j = 0; j < inFiles.Length; j++)
 						{
 							FileNode fi = inFiles[j];
@@ -602,7 +602,7 @@ namespace SYRIREL
 		}
 		private static bool EnableMoveCopy(string dst, string src, DragDropEffects effect)
 		{
-			return !((Equ(Path.GetDirectoryName(src), dst) && (effect == DragDropEffects.Move)) || (dst + "\\").StartsWith(src + "\\"));
+			return !((Equ(Path.GetDirectoryName(src), dst) && (effect == DragDropEffects.Move)) || (dst + Path.DirectorySeparatorChar).StartsWith(src + Path.DirectorySeparatorChar));
 		}
 
 		// 新しい名称を作成（年月日など使って）

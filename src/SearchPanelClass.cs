@@ -223,7 +223,7 @@ namespace SYRIREL
             L1.Name = "L1";
             L1.Size = new Size(104, 17);
             L1.Spring = true;
-            L1.TextAlign = ContentAlignment.MiddleLeft;
+            L1.TextAlign = System.Drawing.ContentAlignment.MiddleLeft;
             // 
             // L2
             // 

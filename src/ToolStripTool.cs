@@ -437,7 +437,7 @@ namespace SYRIREL
 
             NativeContextMenuStrip nativeMenu = new NativeContextMenuStrip(offset);
 
-            parent.HandleCreated += (s, e) =>
+            EventHandler assign = (s, e) =>
             {
                 nativeMenu.AssignHandle(parent.Handle);
                 nativeMenu.ShowContextMenu += (ev) =>
@@ -445,6 +445,8 @@ namespace SYRIREL
                     ev.ContextMenuToShow = subMenu;
                 };
             };
+            parent.HandleCreated += assign;
+            if (parent.IsHandleCreated) assign(parent, EventArgs.Empty);
 
             return nativeMenu;
         }
