@@ -1569,9 +1569,9 @@ namespace SYRIREL
 				}
 
 				// Ins
-				if ( init || ( prev_ins != Control.IsKeyLocked( Keys.Insert ) ) )
+				if ( init || ( prev_ins != WinAPI.IsKeyLocked( Keys.Insert ) ) )
 				{
-					prev_ins = Control.IsKeyLocked( Keys.Insert );
+					prev_ins = WinAPI.IsKeyLocked( Keys.Insert );
 					StatIns.Text = prev_ins ? "上書" : "挿入";
 				}
 

@@ -42,6 +42,19 @@ namespace SYRIREL
 			return Math.Sign( ( x.Length - i ) - ( y.Length - j ) );
 		}
 
+		// キーのロック状態（Mono は CapsLock, NumLock, ScrollLock 以外を扱えないので false）
+		public static bool IsKeyLocked( Keys key )
+		{
+			try
+			{
+				return Control.IsKeyLocked( key );
+			}
+			catch ( NotSupportedException )
+			{
+				return false;
+			}
+		}
+
 		public static void SoundError()
 		{
 			SystemSounds.Beep.Play();

@@ -1,0 +1,97 @@
+using System.Drawing;
+using System.IO;
+using System.Windows.Forms;
+using Xunit;
+using static SYRIREL.Tests.TestApp;
+
+namespace SYRIREL.Tests
+{
+	// ジョブ 1, 2, 4～6：起動，終了と復元，選択の表示，ナビゲーション
+	public class StartTests
+	{
+		static string MakeTree( string root )
+		{
+			Directory.CreateDirectory( Path.Combine( root, "sub", "deep" ) );
+			File.WriteAllText( Path.Combine( root, "a.txt" ), "memo" );
+			File.WriteAllText( Path.Combine( root, "sub", "b.txt" ), "b" );
+			using ( Bitmap b = new Bitmap( 3, 2 ) ) b.Save( Path.Combine( root, "p.png" ) );
+			return root;
+		}
+
+		[Fact]
+		public void StartCloseAndRestart_RestoresTreeSelectionAndSize()
+		{
+			Run( () =>
+			{
+				string dir = NewSettings();
+				string root = MakeTree( NewRoot( dir ) );
+				MainWindow w = Start();
+				Assert.Equal( root, ( (FileNode)w.FileTree.Nodes[0].Tag ).FullPath );
+
+				// フォルダを展開して選択，ウィンドウの大きさを変えて閉じる
+				FileNode sub = Node( Path.Combine( root, "sub" ) );
+				sub.tree.Expand();
+				w.FileTree.SelectTree( Node( Path.Combine( root, "sub", "b.txt" ) ) );
+				Pump( () => w.PanelMgr.NowPanel == PanelType.MemoPad );
+				w.Size = new Size( 800, 555 );
+				w.Close();
+				Assert.True( File.Exists( Preference.path_file_pref ) );
+
+				// 次の起動で戻る
+				typeof( Preference ).TypeInitializer.Invoke( null, null );
+				Preference.SetupPath( new string[] { dir } );
+				w = Start();
+				Assert.Equal( Path.Combine( root, "sub", "b.txt" ), w.PanelMgr.NowFile.FullPath );
+				Assert.True( Node( Path.Combine( root, "sub" ) ).tree.IsExpanded );
+				Assert.Equal( new Size( 800, 555 ), w.Size );
+				w.Close();
+			} );
+		}
+
+		[Fact]
+		public void Setup_RefusesSettingsOfAnotherVersion()
+		{
+			NewSettings();
+			Directory.CreateDirectory( Preference.path_dir_pref );
+			File.WriteAllText( Preference.path_file_pref, "<SYRIREL version=\"0\"></SYRIREL>" );
+			Assert.False( Preference.Setup() );
+		}
+
+		[Fact]
+		public void EmptySettings_MountsEmergencyRoot()
+		{
+			Run( () =>
+			{
+				NewSettings();
+				MainWindow w = Start();
+				Assert.Equal( Preference.RootFolder(), ( (FileNode)w.FileTree.Nodes[0].Tag ).FullPath );
+				w.Close();
+			} );
+		}
+
+		[Fact]
+		public void Select_ShowsPanelByTypeAndNavigates()
+		{
+			Run( () =>
+			{
+				string root = MakeTree( NewRoot( NewSettings() ) );
+				MainWindow w = Start();
+
+				w.FileTree.SelectTree( Node( Path.Combine( root, "p.png" ) ) );
+				Pump( () => w.PanelMgr.NowPanel == PanelType.Viewer );
+				w.FileTree.SelectTree( Node( Path.Combine( root, "sub" ) ) );
+				Pump( () => w.PanelMgr.NowPanel == PanelType.Filer );
+				Assert.Equal( 2, w.PanelMgr.FilerPanel.ListArea.Items.Count );
+
+				// 戻る・進む・親フォルダへ
+				Call( w, "DoCommand", CommandType.GoBack );
+				Pump( () => w.PanelMgr.NowFile.FileName == "p.png" );
+				Call( w, "DoCommand", CommandType.GoForward );
+				Pump( () => w.PanelMgr.NowFile.FileName == "sub" );
+				Call( w, "DoCommand", CommandType.GotoParent );
+				Pump( () => w.PanelMgr.NowFile.FullPath == root );
+				w.Close();
+			} );
+		}
+	}
+}
