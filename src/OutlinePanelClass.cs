@@ -76,8 +76,8 @@ namespace SYRIREL
                     ListArea.SelectedIndex = idx;
                     Goto(idx);
                 }
+                SetAutoFocus?.Invoke();
             }
-            SetAutoFocus?.Invoke();
         }
 
         private void OnListMouseHover(object sender, EventArgs e)

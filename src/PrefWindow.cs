@@ -294,16 +294,44 @@ namespace SYRIREL
 		{
 			txtHlPattern.Text = h.pattern;
 			cmbHlClass.SelectedItem = h.klass;
-			SetColor( btnHlFore, h.ForeColor );
-			SetColor( btnHlBack, h.BackColor );
+			numHlGroup.Value = 0;
+			ShowHighlightColors( null, null );
+		}
+
+		// 強調表示の色（0：一致全体，1～：正規表現のグループ）
+		private void ShowHighlightColors( object sender, EventArgs e )
+		{
+			HighlightParameter h = hlEd.Current;
+			if ( h != null )
+			{
+				SetColor( btnHlFore, h.GroupForeColor( (int)numHlGroup.Value ) );
+				SetColor( btnHlBack, h.GroupBackColor( (int)numHlGroup.Value ) );
+			}
+		}
+
+		private void OnHighlightColorChanged( object sender, EventArgs e )
+		{
+			HighlightParameter h = hlEd.Current;
+			int g = (int)numHlGroup.Value;
+			if ( h != null )
+			{
+				if ( g >= h.fgs.Length )
+				{
+					Array.Resize( ref h.fgs, g + 1 );
+				}
+				if ( g >= h.bgs.Length )
+				{
+					Array.Resize( ref h.bgs, g + 1 );
+				}
+				h.fgs[ g ] = (Color)btnHlFore.Tag;
+				h.bgs[ g ] = (Color)btnHlBack.Tag;
+			}
 		}
 
 		private void StoreHighlight( HighlightParameter h )
 		{
 			h.pattern = txtHlPattern.Text;
 			h.klass = (CharClass)cmbHlClass.SelectedItem;
-			h.fgs[ 0 ] = (Color)btnHlFore.Tag;
-			h.bgs[ 0 ] = (Color)btnHlBack.Tag;
 		}
 
 		private void LoadApp( AppFile a )
@@ -429,6 +457,7 @@ namespace SYRIREL
 					if ( e.Button == MouseButtons.Right )
 					{
 						SetColor( b, Color.Empty );
+						changed?.Invoke( b, EventArgs.Empty );
 					}
 				};
 			}
@@ -511,6 +540,11 @@ namespace SYRIREL
 						Select( lb.SelectedIndex );
 					}
 				};
+			}
+
+			public T Current
+			{
+				get { return ( current >= 0 && current < items.Count ) ? items[ current ] : default( T ); }
 			}
 
 			public void SetItems( List<T> inItems, int index )
@@ -625,7 +659,7 @@ namespace SYRIREL
 		private ComboBox cmbMemoType, cmbHlClass, cmbScale, cmbScheme, cmbSkinType, cmbEncode, cmbEol, cmbElements;
 		private CheckBox chkLogical, chkAppFolder, chkAppUrl, chkAppMulti, chkInherit, chkPopup, chkClear, chkVStyle,
 			chkInvisible, chkNodef, chkGhost, chkAboutSize, chkFolderSize;
-		private NumericUpDown numClearSpan, numHistLen, numHistMax, numTimeout, numSearchKeys, numFilerKeys, numDropWidth;
+		private NumericUpDown numHlGroup, numClearSpan, numHistLen, numHistMax, numTimeout, numSearchKeys, numFilerKeys, numDropWidth;
 		private Button btnMemoFont, btnHlFore, btnHlBack, btnSkinColor, GO1, GO2;
 		private List<CheckBox> memoCheckBoxes = new List<CheckBox>();
 		private List<NumericUpDown> memoNumBoxes = new List<NumericUpDown>();
@@ -698,9 +732,13 @@ namespace SYRIREL
 			txtHlPattern = Txt( pHl, 60, 8, 296, "" );
 			Lbl( pHl, "文字種", 0, 36 );
 			cmbHlClass = Cmb( pHl, 60, 36, 160, Array.ConvertAll( (CharClass[])Enum.GetValues( typeof( CharClass ) ), c => (object)c ), 0 );
-			btnHlFore = ColorBtn( pHl, "fg", "文字色", 60, 66, Color.Empty, true, null );
-			btnHlBack = ColorBtn( pHl, "bg", "背景色", 206, 66, Color.Empty, true, null );
-			Lbl( pHl, "ユーザー定義のパターン：\r\n  #keyword,語[,i]\r\n  #enclosure,開始,終了[,オプション]\r\n  #line,開始\r\n  #regex,正規表現（# なしも同じ）\r\n  #number\r\nAzuki の強調表示では文字種ごとの色になります。\r\n色ボタンの右クリックで「なし」。", 0, 104 );
+			Lbl( pHl, "グループ", 0, 64 );
+			numHlGroup = Num( pHl, 60, 64, 9, 0 );
+			numHlGroup.ValueChanged += ShowHighlightColors;
+			Lbl( pHl, "（0：一致全体　1～：正規表現の ( ) の色）", 136, 64 );
+			btnHlFore = ColorBtn( pHl, "fg", "文字色", 60, 92, Color.Empty, true, OnHighlightColorChanged );
+			btnHlBack = ColorBtn( pHl, "bg", "背景色", 206, 92, Color.Empty, true, OnHighlightColorChanged );
+			Lbl( pHl, "ユーザー定義のパターン（1 項目に 1 つ）：\r\n  #keyword,語[,i]\r\n  #enclosure,開始,終了[,エスケープ文字][,m|i]\r\n  #line,開始[,i]\r\n  #regex,正規表現（#regex, を省いても同じ）\r\nAzuki の強調表示では文字種ごとの色を決めます。\r\n色ボタンの右クリックで「なし」。", 0, 130 );
 
 			tpOutline = p = Page( memoTC, "アウトライン" );
 			Lbl( p, "見出しの正規表現（1 行に 1 つ。replace:正規表現/置換，exclude:正規表現 も書けます）", 6, 4 );

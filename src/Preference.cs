@@ -202,7 +202,7 @@ namespace SYRIREL
 			root_paths = roots.ConvertAll( r => r.FullPath );
 			bookmarks_path = bookmarks_filenode.ConvertAll( b => b.FullPath );
 
-			XmlWriterSettings ws = new XmlWriterSettings() { Indent = true };
+			XmlWriterSettings ws = new XmlWriterSettings() { Indent = true, NewLineHandling = NewLineHandling.Entitize };
 			using ( XmlWriter w = XmlWriter.Create( path_file_pref, ws ) )
 			{
 				w.WriteStartElement( "SYRIREL" );

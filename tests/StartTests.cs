@@ -93,5 +93,33 @@ namespace SYRIREL.Tests
 				w.Close();
 			} );
 		}
+
+		[Fact]
+		public void ExpandCollapseAndRefresh()
+		{
+			Run( () =>
+			{
+				string root = MakeTree( NewRoot( NewSettings() ) );
+				MainWindow w = Start();
+				FileNode sub = Node( Path.Combine( root, "sub" ) );
+
+				Call( w, "DoCommand", CommandType.ExpandAllTree );
+				Assert.True( Node( Path.Combine( root, "sub", "deep" ) ).tree.IsExpanded );
+				w.FileTree.SelectTree( Node( Path.Combine( root, "a.txt" ) ) );
+				Call( w, "DoCommand", CommandType.CollapseOtherTree );
+				Assert.False( sub.tree.IsExpanded );
+				w.FileTree.SelectTree( sub );
+				Call( w, "DoCommand", CommandType.ExpandLowerTree );
+				Assert.True( Node( Path.Combine( root, "sub", "deep" ) ).tree.IsExpanded );
+				Call( w, "DoCommand", CommandType.CollapseLowerTree );
+				Assert.False( sub.tree.IsExpanded );
+
+				// 外で作られたファイルは更新で現れる
+				File.WriteAllText( Path.Combine( root, "new.txt" ), "" );
+				Call( w, "DoCommand", CommandType.Refresh );
+				Pump( () => Node( Path.Combine( root, "new.txt" ) ) != null );
+				w.Close();
+			} );
+		}
 	}
 }
