@@ -9,7 +9,7 @@ namespace SYRIREL
 		public static readonly string[] EolNames = { "CR+LF", "CR", "LF" };
 		public static readonly string[] EolCode = { "\r\n", "\r", "\n" };
 
-		// 文字コード（FileTool.DetectEncode の返すインデックス順，0 は BOM なし UTF-8）
+		// 文字コード（FileTool.DetectEncode の返すインデックス順，1 は BOM なし UTF-8）
 		public static readonly string[] EncodeNames = { "UTF-8 (BOM)", "UTF-8", "UTF-16LE", "UTF-16BE", "UTF-32LE", "UTF-32BE", "Shift_JIS", "JIS", "EUC-JP" };
 		public static readonly int[] EncodePages = { 65001, 0, 1200, 1201, 12000, 12001, 932, 50220, 51932 };
 

@@ -386,7 +386,12 @@ namespace SYRIREL
 		{
 			c.BackgroundImage = skin_image;
 			c.BackgroundImageLayout = ImageLayout.Tile;
-			if ( skin_now_type == 2 )
+			if ( c is ToolStrip )
+			{
+				// Mono の ToolStrip は BackColor を Control とは別に持つ
+				( (ToolStrip)c ).BackColor = ( skin_now_type == 2 ) ? skin_now_bg : SystemColors.Control;
+			}
+			else if ( skin_now_type == 2 )
 			{
 				c.BackColor = skin_now_bg;
 			}
