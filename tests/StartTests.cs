@@ -1,3 +1,4 @@
+using System.Diagnostics;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -118,6 +119,24 @@ namespace SYRIREL.Tests
 				File.WriteAllText( Path.Combine( root, "new.txt" ), "" );
 				Call( w, "DoCommand", CommandType.Refresh );
 				Pump( () => Node( Path.Combine( root, "new.txt" ) ) != null );
+				w.Close();
+			} );
+		}
+
+		[Fact]
+		public void SecondStart_HandsOverToRunningOneAndEnds()
+		{
+			Run( () =>
+			{
+				string dir = NewSettings();
+				MainWindow w = Start();
+				ProcessStartInfo si = new ProcessStartInfo( "mono", string.Format( "\"{0}\" \"{1}\"", typeof( MainWindow ).Assembly.Location, dir ) ) { UseShellExecute = false };
+				using ( Process p = Process.Start( si ) )
+				{
+					bool ended = p.WaitForExit( 20000 );
+					if ( !ended ) p.Kill();
+					Assert.True( ended );
+				}
 				w.Close();
 			} );
 		}
