@@ -137,7 +137,7 @@ namespace SYRIREL
 
         public static ToolStripMenuItem NewContextMenuItem(CommandType inType, bool shortcut, EventHandler inEvent)
         {
-            ToolStripMenuItem rc = new ToolStripMenuItem();
+            ToolStripMenuItem rc = new ShortcutMenuItem();
 
             rc.Tag = inType;
             rc.Text = Constants.GetTitle(inType);
@@ -364,7 +364,7 @@ namespace SYRIREL
 
         public static ToolStripMenuItem NewContextMenuItem(string inName, Image inIcon, Keys inKeys, Object inPar, EventHandler inEvent)
         {
-            ToolStripMenuItem rc = new ToolStripMenuItem();
+            ToolStripMenuItem rc = new ShortcutMenuItem();
 
             rc.Text = inName;
             rc.Tag = inPar;
@@ -377,7 +377,7 @@ namespace SYRIREL
 
         public static ToolStripMenuItem NewContextMenuItem(string inName, int index, Keys inKeys, Object inPar, EventHandler inEvent)
         {
-            ToolStripMenuItem rc = new ToolStripMenuItem();
+            ToolStripMenuItem rc = new ShortcutMenuItem();
 
             rc.Text = inName;
             rc.Tag = inPar;
@@ -449,6 +449,24 @@ namespace SYRIREL
             if (parent.IsHandleCreated) assign(parent, EventArgs.Empty);
 
             return nativeMenu;
+        }
+
+        // Mono はコンテキストメニューのショートカットを持ち主のコントロールにフォーカスがなくても実行する
+        // （メモで Delete を押すとゴミ箱へ，など）ので，Windows と同じく持ち主がフォーカスを含む時だけにする
+        private class ShortcutMenuItem : ToolStripMenuItem
+        {
+            protected override bool ProcessCmdKey(ref Message m, Keys keyData)
+            {
+                ToolStripItem top = this;
+                while (top.OwnerItem != null) top = top.OwnerItem;
+                if (top.Owner is ContextMenuStrip)
+                {
+                    Control c = Control.FromChildHandle(m.HWnd);
+                    while (c != null && c.ContextMenuStrip != top.Owner) c = c.Parent;
+                    if (c == null) return false;
+                }
+                return base.ProcessCmdKey(ref m, keyData);
+            }
         }
     }
 }

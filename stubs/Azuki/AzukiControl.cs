@@ -20,6 +20,8 @@ namespace Sgry.Azuki.WinForms
 		static readonly PropertyInfo vBarProp = typeof(TextBoxBase).GetProperty("UIAVScrollBar", BindingFlags.Instance | BindingFlags.NonPublic);
 		static readonly PropertyInfo hBarProp = typeof(TextBoxBase).GetProperty("UIAHScrollBar", BindingFlags.Instance | BindingFlags.NonPublic);
 
+		static readonly char[] lineEnds = { '\r', '\n' };
+
 		readonly Document doc = new Document();
 		readonly Dictionary<Keys, ActionProc> keyBinds = new Dictionary<Keys, ActionProc>();
 		readonly ViewImpl view;
@@ -269,6 +271,11 @@ namespace Sgry.Azuki.WinForms
 			base.OnFontChanged(e);
 		}
 
+		// Mono's TextBox goes back to the last height given with BoundsSpecified.Height (the designer's) when its font
+		// changes; docking gives none: every height counts
+		protected override void SetBoundsCore(int x, int y, int width, int height, BoundsSpecified specified)
+			=> base.SetBoundsCore(x, y, width, height, specified | BoundsSpecified.Height);
+
 		// ---- Document -> TextBox
 
 		static string Display(string s, int begin, int end)
@@ -283,7 +290,7 @@ namespace Sgry.Azuki.WinForms
 			return new string(c);
 		}
 
-		void OnDocumentReplaced(int begin, int oldEnd, string newText)
+		void OnDocumentReplaced(int begin, string oldText, string newText)
 		{
 			if (fromBox) return;
 			string all = doc.Text;
@@ -294,12 +301,21 @@ namespace Sgry.Azuki.WinForms
 				{
 					base.Text = Display(all, 0, all.Length);
 				}
+				else if (oldText.IndexOfAny(lineEnds) >= 0 || newText.IndexOfAny(lineEnds) >= 0 || (begin > 0 && all[begin - 1] == '\r'))
+				{
+					// Mono's TextBox stops painting its last lines after a line end is put in or taken out through
+					// SelectedText (a "\r" before begin may show differently now): the whole text, at the same scroll position
+					int y = ScrollY;
+					base.Text = Display(all, 0, all.Length);
+					doc.GetSelection(out int sb, out int se);
+					base.Select(sb, se - sb);
+					ScrollY = y;
+				}
 				else
 				{
 					int y = ScrollY;
-					int b = begin > 0 && all[begin - 1] == '\r' ? begin - 1 : begin;   // that "\r" may now show differently
-					base.Select(b, oldEnd - b);
-					base.SelectedText = Display(all, b, begin + newText.Length);
+					base.Select(begin, oldText.Length);
+					base.SelectedText = newText;
 					ScrollY = y;
 				}
 			}

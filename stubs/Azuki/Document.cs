@@ -109,7 +109,7 @@ namespace Sgry.Azuki
 		public event SelectionChangedEventHandler SelectionChanged;
 
 		// Raised before the public events, so the view is up to date when they run.
-		internal event Action<int, int, string> Replaced;     // begin, old end, new text
+		internal event Action<int, string, string> Replaced;  // begin, old text, new text
 		internal event Action SelectionMoved;
 
 		public WatchPatternSet WatchPatterns { get; } = new WatchPatternSet();
@@ -262,7 +262,7 @@ namespace Sgry.Azuki
 			Record(new Edit { Index = begin, Old = old, New = newText,
 			                  AnchorBefore = oa, CaretBefore = oc, AnchorAfter = anchor, CaretAfter = caret }, typing);
 			IsDirty = true;
-			Replaced?.Invoke(begin, end, newText);
+			Replaced?.Invoke(begin, old, newText);
 			ContentChanged?.Invoke(this, new ContentChangedEventArgs(begin, old, newText));
 			SelectionChanged?.Invoke(this, new SelectionChangedEventArgs(oa, oc, true));
 		}
@@ -313,6 +313,7 @@ namespace Sgry.Azuki
 			if (groupDepth > 0) CloseGroup();
 			if (undo.Count == 0) return;
 			var step = undo.Pop();
+			redo.Push(step);      // before the edits, so their events see CanRedo
 			lastTyped = null;
 			inHistory = true;
 			try
@@ -322,7 +323,6 @@ namespace Sgry.Azuki
 				SetSelection(step[0].AnchorBefore, step[0].CaretBefore);
 			}
 			finally { inHistory = false; }
-			redo.Push(step);
 		}
 
 		public void Redo()
@@ -330,6 +330,7 @@ namespace Sgry.Azuki
 			if (groupDepth > 0) CloseGroup();
 			if (redo.Count == 0) return;
 			var step = redo.Pop();
+			undo.Push(step);
 			lastTyped = null;
 			inHistory = true;
 			try
@@ -339,7 +340,6 @@ namespace Sgry.Azuki
 				SetSelection(step[step.Count - 1].AnchorAfter, step[step.Count - 1].CaretAfter);
 			}
 			finally { inHistory = false; }
-			undo.Push(step);
 		}
 
 		public void ClearHistory()
