@@ -22,6 +22,7 @@ namespace SYRIREL
 		private const int WM_CONTEXTMENU = 0x7B;
 
 		private int offset;		// 先頭の対象外の項目数
+		private ToolStripItem pressed;	// 右ボタンを押した項目
 
 		public ToolStripItem SourceItem { get; private set; }
 		public event ShowContextMenuEventHandler ShowContextMenu;
@@ -38,6 +39,9 @@ namespace SYRIREL
 			{
 				ToolStripDropDown dropdown = Control.FromHandle( Handle ) as ToolStripDropDown;
 				ToolStripItem item = ( dropdown == null ) ? null : dropdown.GetItemAt( dropdown.PointToClient( Cursor.Position ) );
+				// Mono は右ボタンを離した時にドロップダウンを先に閉じるので，押した時の項目を使う
+				if ( m.Msg == WM_RBUTTONDOWN ) pressed = item;
+				else if ( m.Msg == WM_RBUTTONUP && item == null ) item = pressed;
 				if ( item != null && dropdown.Items.IndexOf( item ) >= offset && !( item is ToolStripSeparator ) )
 				{
 					if ( m.Msg == WM_RBUTTONUP )
