@@ -96,6 +96,13 @@ namespace SYRIREL
             return rc;
         }
 
+        // Mono の ToolStripControlHost は項目の幅をコンボボックスに伝えないので，ここで合わせる
+        protected override void OnBoundsChanged()
+        {
+            ComboBox.Width = Width;
+            base.OnBoundsChanged();
+        }
+
         #endregion
 
         #region hosting stuff
