@@ -43,6 +43,12 @@ namespace SYRIREL
 
         public override Size GetPreferredSize(Size constrainingSize)
         {
+            // Mono's ToolStrip asks every item here, AutoSize or not.
+            if (!AutoSize)
+            {
+                return Size;
+            }
+
             // Use the default size if the text box is on the overflow menu
             // or is on a vertical ToolStrip.
             if (IsOnOverflow || Owner.Orientation == Orientation.Vertical)
@@ -94,6 +100,13 @@ namespace SYRIREL
             rc.Width = freeWid;
 
             return rc;
+        }
+
+        // Mono's ToolStripControlHost does not give the item's width to the hosted control.
+        protected override void OnBoundsChanged()
+        {
+            ComboBox.Width = Width;
+            base.OnBoundsChanged();
         }
 
         #endregion

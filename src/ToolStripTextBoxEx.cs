@@ -60,5 +60,12 @@ namespace SYRIREL
 
             return sz;
         }
+
+        // Mono の ToolStripControlHost は項目の幅をコントロールに渡さない
+        protected override void OnBoundsChanged()
+        {
+            TextBox.Width = Width;
+            base.OnBoundsChanged();
+        }
     }
 }
