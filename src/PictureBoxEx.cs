@@ -131,7 +131,7 @@ namespace SYRIREL
                         var ms = new System.IO.MemoryStream();
                         fs.CopyTo(ms);
                         ms.Position = 0;
-                        Canvas.Image = Image.FromStream(ms);
+                        Canvas.Image = WinAPI.DrawableImage(Image.FromStream(ms));
                     }
                 }
             } catch {

@@ -83,6 +83,22 @@ namespace SYRIREL
 			return bmp;
 		}
 
+		// 画面に描ける画像（Mono の libgdiplus は MIT-SHM のある X サーバーで，アルファのない RGB の画像を等倍だと何も描かないので ARGB の写しにする）
+		public static Image DrawableImage( Image image )
+		{
+			if ( Type.GetType( "Mono.Runtime" ) == null || Image.IsAlphaPixelFormat( image.PixelFormat ) || ( image.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed ) != 0 )
+			{
+				return image;
+			}
+			Bitmap bmp = new Bitmap( image );
+			if ( image.HorizontalResolution > 0 && image.VerticalResolution > 0 )
+			{
+				bmp.SetResolution( image.HorizontalResolution, image.VerticalResolution );
+			}
+			image.Dispose();
+			return bmp;
+		}
+
 		// ウィンドウを前面に
 		public static void SetForegroundWindow( IntPtr hWnd )
 		{
