@@ -43,6 +43,12 @@ namespace SYRIREL
 
         public override Size GetPreferredSize(Size constrainingSize)
         {
+            // Mono's ToolStrip asks every item here, AutoSize or not.
+            if (!AutoSize)
+            {
+                return Size;
+            }
+
             // Use the default size if the text box is on the overflow menu
             // or is on a vertical ToolStrip.
             if (IsOnOverflow || Owner.Orientation == Orientation.Vertical)
