@@ -50,6 +50,12 @@ namespace SYRIREL
                 return DefaultSize;
             }
 
+            // Mono は AutoSize でない項目にも問い合わせる（Windows はその Size を使う）
+            if (!AutoSize)
+            {
+                return Size;
+            }
+
             if (!this.Visible)
             {
                 return new Size(0, this.Height);
@@ -66,7 +72,8 @@ namespace SYRIREL
 
             foreach (ToolStripItem i in Owner.Items)
             {
-                if (!i.IsOnOverflow)
+                // Mono は前回のはみ出しを残したまま問い合わせる（Windows は配置を戻してから）ので全項目を数える
+                //if (!i.IsOnOverflow)
                 {
                     if (i is ToolStripComboBoxEx && i.AutoSize == true)
                     {
@@ -94,6 +101,13 @@ namespace SYRIREL
             rc.Width = freeWid;
 
             return rc;
+        }
+
+        // Mono は配置した幅を中のコンボボックスに渡さない（Windows は渡す）
+        protected override void OnBoundsChanged()
+        {
+            ComboBox.Width = Width;
+            base.OnBoundsChanged();
         }
 
         #endregion

@@ -137,7 +137,7 @@ namespace SYRIREL
 
         public static ToolStripMenuItem NewContextMenuItem(CommandType inType, bool shortcut, EventHandler inEvent)
         {
-            ToolStripMenuItem rc = new ToolStripMenuItem();
+            ToolStripMenuItem rc = new ShortcutMenuItem();
 
             rc.Tag = inType;
             rc.Text = Constants.GetTitle(inType);
@@ -449,6 +449,21 @@ namespace SYRIREL
             if (parent.IsHandleCreated) assign(parent, EventArgs.Empty);
 
             return nativeMenu;
+        }
+    }
+
+    // Mono はコンテキストメニューのショートカットをフォーカスに関係なく最初に作られた項目へ送るので，
+    // Windows と同じく，そのメニューを持つコントロール（またはその中）にフォーカスがある時だけ処理する
+    class ShortcutMenuItem : ToolStripMenuItem
+    {
+        protected override bool ProcessCmdKey(ref Message m, Keys keyData)
+        {
+            ToolStripItem top = this;
+            while (top.OwnerItem != null) top = top.OwnerItem;
+            ContextMenuStrip menu = top.Owner as ContextMenuStrip;
+            Control c = Control.FromChildHandle(m.HWnd);
+            while (menu != null && c != null && c.ContextMenuStrip != menu) c = c.Parent;
+            return (menu == null || c != null) && base.ProcessCmdKey(ref m, keyData);
         }
     }
 }
