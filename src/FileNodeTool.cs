@@ -168,6 +168,12 @@ namespace SYRIREL
 			}
 			FileTree.EndUpdate();
 
+			// Mono は選択中の最後の項目を消すと何も選ばない（Windows は隣を選ぶ）
+			if (FileTree.SelectedNode == null)
+			{
+				FileTree.SelectTree(null);
+			}
+
 			// 検索結果一覧リストから削除する
 			SearchPanel.RemoveList();
 

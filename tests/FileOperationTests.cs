@@ -171,17 +171,18 @@ namespace SYRIREL.Tests
 				string trash = TempTrash();
 				string root = MakeTree( NewRoot( NewSettings() ) );
 				MainWindow w = Start();
-				string sub = Path.Combine( root, "docs", "sub" ), e = Path.Combine( sub, "e.txt" ), b = Path.Combine( root, "docs", "b.txt" );
+				string sub = Path.Combine( root, "docs", "sub" ), e = Path.Combine( sub, "e.txt" ), b = Path.Combine( root, "c.txt" );
 
 				// Delete キーはメモの中では文字の削除：メモはゴミ箱へ行かない
 				Select( w, b );
 				Key( w.PanelMgr.MemoPanel.MemoPad, Keys.Delete );
 				Assert.True( File.Exists( b ) );
 
-				// ツールバーのボタン
+				// ツールバーのボタン（ツリーの最後の項目を消しても何かが選ばれる）
 				Call( w, "DoCommand", CommandType.Trash );
-				Assert.True( File.Exists( Path.Combine( trash, "files", "b.txt" ) ) );
+				Assert.True( File.Exists( Path.Combine( trash, "files", "c.txt" ) ) );
 				Assert.Null( Node( b ) );
+				Assert.NotNull( w.PanelMgr.NowFile );
 
 				// 検索一覧でフォルダとその中のファイルを選んで Delete キー
 				Select( w, sub );
