@@ -43,17 +43,17 @@ namespace SYRIREL
 
         public override Size GetPreferredSize(Size constrainingSize)
         {
-            // Mono's ToolStrip asks every item here, AutoSize or not.
-            if (!AutoSize)
-            {
-                return Size;
-            }
-
             // Use the default size if the text box is on the overflow menu
             // or is on a vertical ToolStrip.
             if (IsOnOverflow || Owner.Orientation == Orientation.Vertical)
             {
                 return DefaultSize;
+            }
+
+            // Mono は AutoSize でない項目にも問い合わせる（Windows はその Size を使う）
+            if (!AutoSize)
+            {
+                return Size;
             }
 
             if (!this.Visible)
@@ -72,7 +72,8 @@ namespace SYRIREL
 
             foreach (ToolStripItem i in Owner.Items)
             {
-                if (!i.IsOnOverflow)
+                // Mono は前回のはみ出しを残したまま問い合わせる（Windows は配置を戻してから）ので全項目を数える
+                //if (!i.IsOnOverflow)
                 {
                     if (i is ToolStripComboBoxEx && i.AutoSize == true)
                     {
@@ -102,7 +103,7 @@ namespace SYRIREL
             return rc;
         }
 
-        // Mono の ToolStripControlHost は項目の幅をコンボボックスに伝えないので，ここで合わせる
+        // Mono は配置した幅を中のコンボボックスに渡さない（Windows は渡す）
         protected override void OnBoundsChanged()
         {
             ComboBox.Width = Width;
