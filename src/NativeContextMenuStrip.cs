@@ -22,6 +22,7 @@ namespace SYRIREL
 		private const int WM_CONTEXTMENU = 0x7B;
 
 		private int offset;		// 先頭の対象外の項目数
+		private bool shown;		// この右クリックでサブメニューを出したか
 
 		public ToolStripItem SourceItem { get; private set; }
 		public event ShowContextMenuEventHandler ShowContextMenu;
@@ -40,8 +41,14 @@ namespace SYRIREL
 				ToolStripItem item = ( dropdown == null ) ? null : dropdown.GetItemAt( dropdown.PointToClient( Cursor.Position ) );
 				if ( item != null && dropdown.Items.IndexOf( item ) >= offset && !( item is ToolStripSeparator ) )
 				{
-					if ( m.Msg == WM_RBUTTONUP )
+					// Mono では WM_CONTEXTMENU が WM_RBUTTONUP より先に届き，その後ドロップダウンが閉じるので，先に届いた方で出す
+					if ( m.Msg == WM_RBUTTONDOWN )
 					{
+						shown = false;
+					}
+					else if ( !shown )
+					{
+						shown = true;
 						SourceItem = item;
 						SendSourceItem?.Invoke( item );
 						ShowContextMenuEventArgs e = new ShowContextMenuEventArgs() { SourceItem = item };
