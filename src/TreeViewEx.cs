@@ -407,6 +407,7 @@ namespace SYRIREL
 
         protected override void OnMouseUp(MouseEventArgs e)
         {
+            base.OnMouseUp(e); // Mono の TreeView はマウスでの選択を MouseUp イベントで確定する
             SetAutoFocus.Invoke();
         }
 
