@@ -248,10 +248,10 @@ namespace SYRIREL
 					break;
 				}
 
-				// 項目を選択、移動
-				item = (ListViewItem)this.LV.Items[idx].Clone();
-				this.LV.Items[idx] = (ListViewItem)this.LV.Items[ix].Clone();
-				this.LV.Items[ix] = item;
+				// 項目を選択、移動（Mono は Items[] への代入ではサブ項目を描き直さないので，抜いて入れ直す）
+				item = this.LV.Items[idx];
+				this.LV.Items.RemoveAt(idx);
+				this.LV.Items.Insert(ix, item);
 
 				this.LV.Items[ix].Selected = true;
 				if (idx == first)
