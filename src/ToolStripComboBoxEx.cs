@@ -96,6 +96,13 @@ namespace SYRIREL
             return rc;
         }
 
+        // Mono は項目の大きさが変わっても中のコンボボックスの幅を変えない（.NET は合わせる）ので合わせる
+        protected override void OnBoundsChanged()
+        {
+            ComboBox.Width = Width;
+            base.OnBoundsChanged();
+        }
+
         #endregion
 
         #region hosting stuff
