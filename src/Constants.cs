@@ -104,12 +104,12 @@ namespace SYRIREL
 				case CommandType.RemovePattern: return "パターンを履歴から削除";
 				case CommandType.InsertOption_r: return "@r 正規表現";
 				case CommandType.InsertOption_n: return "@n 正規表現なし";
-				case CommandType.InsertOption_w: return "@w 単語単位";
-				case CommandType.InsertOption_q: return "@q 文字単位";
+				case CommandType.InsertOption_w: return "@w ワイルドカード（*）";
+				case CommandType.InsertOption_q: return "@q 引用符（\"）を単語の区切りに";
 				case CommandType.InsertOption_i: return "@i 大文字小文字を無視";
-				case CommandType.InsertOption_s: return "@s 大文字小文字を区別";
+				case CommandType.InsertOption_s: return "@s 単一行";
 				case CommandType.InsertOption_m: return "@m 複数行";
-				case CommandType.InsertOption_b: return "@b 単一行";
+				case CommandType.InsertOption_b: return "@b 後ろから検索";
 				case CommandType.RenameType: return "名前変更の方式";
 				case CommandType.ExecRename: return "名前を一括変更";
 				case CommandType.UndoRename: return "名前の変更を元に戻す";
