@@ -488,6 +488,7 @@ namespace SYRIREL
 
 			// リネーム
 			inFile.tree.Text = inFile.FileName;
+			inFile.tree.Name = inFile.FullPath;	// PathToFileNode の検索キー（移動と同じく）
 
 			// 新しい拡張子でタイプが変わる場合
 			if (ext_changed)
