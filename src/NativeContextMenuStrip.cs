@@ -22,7 +22,7 @@ namespace SYRIREL
 		private const int WM_CONTEXTMENU = 0x7B;
 
 		private int offset;		// 先頭の対象外の項目数
-		private ToolStripItem pressed;	// 右ボタンを押した項目
+		private bool shown;		// この右クリックでサブメニューを出したか
 
 		public ToolStripItem SourceItem { get; private set; }
 		public event ShowContextMenuEventHandler ShowContextMenu;
@@ -39,13 +39,16 @@ namespace SYRIREL
 			{
 				ToolStripDropDown dropdown = Control.FromHandle( Handle ) as ToolStripDropDown;
 				ToolStripItem item = ( dropdown == null ) ? null : dropdown.GetItemAt( dropdown.PointToClient( Cursor.Position ) );
-				// Mono は右ボタンを離した時にドロップダウンを先に閉じるので，押した時の項目を使う
-				if ( m.Msg == WM_RBUTTONDOWN ) pressed = item;
-				else if ( m.Msg == WM_RBUTTONUP && item == null ) item = pressed;
 				if ( item != null && dropdown.Items.IndexOf( item ) >= offset && !( item is ToolStripSeparator ) )
 				{
-					if ( m.Msg == WM_RBUTTONUP )
+					// Mono では WM_CONTEXTMENU が WM_RBUTTONUP より先に届き，その後ドロップダウンが閉じるので，先に届いた方で出す
+					if ( m.Msg == WM_RBUTTONDOWN )
 					{
+						shown = false;
+					}
+					else if ( !shown )
+					{
+						shown = true;
 						SourceItem = item;
 						SendSourceItem?.Invoke( item );
 						ShowContextMenuEventArgs e = new ShowContextMenuEventArgs() { SourceItem = item };
