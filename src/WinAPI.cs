@@ -55,14 +55,20 @@ namespace SYRIREL
 			}
 		}
 
+		// Mono で動いているか
+		private static readonly bool mono = Type.GetType( "Mono.Runtime" ) != null;
+
+		// Mono の SystemSounds は音声デバイスがないとスレッドプールを数秒ふさぐので，その時は鳴らさない
+		private static readonly bool sound = !mono || Directory.Exists( "/proc/asound/card0" );
+
 		public static void SoundError()
 		{
-			SystemSounds.Beep.Play();
+			if ( sound ) SystemSounds.Beep.Play();
 		}
 
 		public static void SoundSuccess()
 		{
-			SystemSounds.Asterisk.Play();
+			if ( sound ) SystemSounds.Asterisk.Play();
 		}
 
 		// 関連付けられたアイコン（16x16，取れない時は空白）
@@ -86,7 +92,7 @@ namespace SYRIREL
 		// 画面に描ける画像（Mono の libgdiplus は MIT-SHM のある X サーバーで，アルファのない RGB の画像を等倍だと何も描かないので ARGB の写しにする）
 		public static Image DrawableImage( Image image )
 		{
-			if ( Type.GetType( "Mono.Runtime" ) == null || Image.IsAlphaPixelFormat( image.PixelFormat ) || ( image.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed ) != 0 )
+			if ( !mono || Image.IsAlphaPixelFormat( image.PixelFormat ) || ( image.PixelFormat & System.Drawing.Imaging.PixelFormat.Indexed ) != 0 )
 			{
 				return image;
 			}
