@@ -32,25 +32,10 @@ namespace SYRIREL.Tests
 			return Path.Combine( dir, "Trash" );
 		}
 
-		static string Status( MainWindow w ) => Get<ToolStripStatusLabel>( w, "Message" ).Text;
-
-		static void Select( MainWindow w, string path )
-		{
-			w.FileTree.SelectTree( Node( path ) );
-			Pump( () => w.PanelMgr.NowFile != null && w.PanelMgr.NowFile.FullPath == path );
-		}
-
 		static T Wait<T>( Task<T> t )
 		{
 			Pump( () => t.IsCompleted, 10000 );
 			return t.Result;
-		}
-
-		// メニュー項目（サブメニューも探す）
-		static ToolStripItem Item( ToolStripItemCollection items, object tag )
-		{
-			return items.Cast<ToolStripItem>().Select( i => tag.Equals( i.Tag ) ? i
-				: ( i as ToolStripMenuItem )?.HasDropDownItems == true ? Item( ( (ToolStripMenuItem)i ).DropDownItems, tag ) : null ).FirstOrDefault( i => i != null );
 		}
 
 		// キーを押したことにする（フォーカスのあるコントロールの前処理から）
@@ -100,16 +85,16 @@ namespace SYRIREL.Tests
 				// 分割ボタンのメニューから選んだ型
 				ContextMenuStrip menu = Get<ContextMenuStrip>( w, "MemoMenu" );
 				Call( w, "SetupNewMenu", menu, Preference.file_newmemo, FileType.Memo );
-				ToolStripItem item = Item( menu.Items, "メモ[num:01].txt" );
+				ToolStripItem item = Find( menu.Items, "メモ[num:01].txt" );
 				Assert.Equal( "メモ01.txt", item.Text );
 				item.PerformClick();
 				Assert.True( File.Exists( Path.Combine( root, "メモ01.txt" ) ) );
 
 				// ツリーとファイル一覧のコンテキストメニュー
-				Item( w.FileTree.ContextMenuStrip.Items, CommandType.NewFolder ).PerformClick();
+				Find( w.FileTree.ContextMenuStrip.Items, CommandType.NewFolder ).PerformClick();
 				Assert.True( Directory.Exists( Path.Combine( root, "新しいフォルダ" ) ) );
 				Select( w, Path.Combine( root, "docs" ) );
-				Item( w.PanelMgr.FilerPanel.ListArea.ContextMenuStrip.Items, CommandType.NewMemo ).PerformClick();
+				Find( w.PanelMgr.FilerPanel.ListArea.ContextMenuStrip.Items, CommandType.NewMemo ).PerformClick();
 				Assert.NotNull( Node( Path.Combine( root, "docs", date + ".txt" ) ) );
 				w.Close();
 			} );
@@ -309,7 +294,7 @@ namespace SYRIREL.Tests
 				foreach ( ListViewItem i in list.Items ) i.Selected = i.Text.Contains( "." );
 				list.Focus();
 				Pump( () => list.Focused );
-				Item( list.ContextMenuStrip.Items, CommandType.CopyFileTitle ).PerformClick();
+				Find( list.ContextMenuStrip.Items, CommandType.CopyFileTitle ).PerformClick();
 				Assert.Equal( "b" + Environment.NewLine + "d", Clipboard.GetText() );
 				w.Close();
 			} );
@@ -337,7 +322,7 @@ namespace SYRIREL.Tests
 				MainWindow w = Start();
 				Select( w, Path.Combine( root, "a.txt" ) );
 
-				Item( w.FileTree.ContextMenuStrip.Items, app ).PerformClick();
+				Find( w.FileTree.ContextMenuStrip.Items, app ).PerformClick();
 				Assert.Equal( "-o " + Path.Combine( root, "a.txt" ), WaitLines( Log( app ), 1 )[0] );
 				Assert.Equal( "1項目を記録で開きました", Status( w ) );
 
@@ -396,7 +381,7 @@ namespace SYRIREL.Tests
 				// パターンを挿入メニューで組み立てる
 				Action<CommandType, string> insert = ( c, tail ) =>
 				{
-					Item( pattern.ContextMenuStrip.Items, c ).PerformClick();
+					Find( pattern.ContextMenuStrip.Items, c ).PerformClick();
 					pattern.Text += tail;
 					pattern.SelectionStart = pattern.Text.Length;
 				};
@@ -422,7 +407,7 @@ namespace SYRIREL.Tests
 				Get<ToolStripComboBoxEx>( filer, "RenameTypeMenu" ).SelectedIndex = 1;
 				ComboBox search = Get<ToolStripComboBoxEx>( filer, "SearchCombo" ).ComboBox;
 				search.Text = @"^(\w)\.";
-				Item( search.ContextMenuStrip.Items, CommandType.InsertOption_r ).PerformClick();
+				Find( search.ContextMenuStrip.Items, CommandType.InsertOption_r ).PerformClick();
 				Assert.Equal( @"@r ^(\w)\.", search.Text );
 				Get<ToolStripComboBoxEx>( filer, "ReplaceCombo" ).ComboBox.Text = "$1$1.";
 				exec.PerformClick();

@@ -60,18 +60,6 @@ namespace SYRIREL.Tests
 			item.PerformClick();
 		}
 
-		static ToolStripItem Find( ToolStripItemCollection items, object tag )
-		{
-			foreach ( ToolStripItem i in items )
-			{
-				if ( tag.Equals( i.Tag ) ) return i;
-				ToolStripDropDownItem d = i as ToolStripDropDownItem;
-				ToolStripItem sub = ( d != null && d.HasDropDownItems ) ? Find( d.DropDownItems, tag ) : null;
-				if ( sub != null ) return sub;
-			}
-			return null;
-		}
-
 		// 次に開くモーダルなウィンドウ（メッセージボックス，設定ウィンドウ）を調べて答える
 		static void Answer( DialogResult r, Action<Form> check = null )
 		{

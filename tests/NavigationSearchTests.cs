@@ -30,18 +30,8 @@ namespace SYRIREL.Tests
 
 		static void Select( MainWindow w, FileNode f )
 		{
-			w.FileTree.SelectTree( f );
-			Pump( () => w.PanelMgr.NowFile == f );
+			TestApp.Select( w, f.FullPath );
 		}
-
-		static MainWindow Restart( string dir )
-		{
-			typeof( Preference ).TypeInitializer.Invoke( null, null );
-			Preference.SetupPath( new string[] { dir } );
-			return Start();
-		}
-
-		static string Status( MainWindow w ) => Get<ToolStripStatusLabel>( w, "Message" ).Text;
 
 		// ドロップダウンの項目の上で右クリック（Mono の順：押す，WM_CONTEXTMENU，ドロップダウンが閉じてから離す）
 		static void RightClick( NativeContextMenuStrip n, ToolStripDropDown d, ToolStripItem item, bool windowsOrder = false )

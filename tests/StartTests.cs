@@ -39,9 +39,7 @@ namespace SYRIREL.Tests
 				Assert.True( File.Exists( Preference.path_file_pref ) );
 
 				// 次の起動で戻る
-				typeof( Preference ).TypeInitializer.Invoke( null, null );
-				Preference.SetupPath( new string[] { dir } );
-				w = Start();
+				w = Restart( dir );
 				Assert.Equal( Path.Combine( root, "sub", "b.txt" ), w.PanelMgr.NowFile.FullPath );
 				Assert.True( Node( Path.Combine( root, "sub" ) ).tree.IsExpanded );
 				Assert.Equal( new Size( 800, 555 ), w.Size );

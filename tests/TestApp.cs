@@ -68,6 +68,40 @@ namespace SYRIREL.Tests
 			return w;
 		}
 
+		// 設定を読み直して起動しなおす
+		public static MainWindow Restart( string dir )
+		{
+			typeof( Preference ).TypeInitializer.Invoke( null, null );
+			Preference.SetupPath( new string[] { dir } );
+			return Start();
+		}
+
+		// ツリーで選択して表示を待つ
+		public static void Select( MainWindow w, string path )
+		{
+			w.FileTree.SelectTree( Node( path ) );
+			Pump( () => w.PanelMgr.NowFile != null && w.PanelMgr.NowFile.FullPath == path );
+		}
+
+		// ステータスバーのメッセージ
+		public static string Status( MainWindow w )
+		{
+			return Get<ToolStripStatusLabel>( w, "Message" ).Text;
+		}
+
+		// Tag の一致するメニュー項目（サブメニューも探す）
+		public static ToolStripItem Find( ToolStripItemCollection items, object tag )
+		{
+			foreach ( ToolStripItem i in items )
+			{
+				if ( tag.Equals( i.Tag ) ) return i;
+				ToolStripDropDownItem d = i as ToolStripDropDownItem;
+				ToolStripItem sub = ( d != null && d.HasDropDownItems ) ? Find( d.DropDownItems, tag ) : null;
+				if ( sub != null ) return sub;
+			}
+			return null;
+		}
+
 		public static void Pump( Func<bool> until, int timeout = 5000 )
 		{
 			Stopwatch sw = Stopwatch.StartNew();
