@@ -140,6 +140,12 @@ namespace SYRIREL.Tests
 				pad.PreProcessMessage( ref key );
 				Assert.True( File.Exists( path ) );
 
+				// 行をまたぐ TextBox 自身の選択（キーやマウスで選んだ時と同じく，入力のメッセージで取り込む）
+				( (TextBox)pad ).Select( 0, 10 );
+				MethodInfo wp = typeof( AzukiControl ).GetMethod( "WndProc", BindingFlags.Instance | BindingFlags.NonPublic );
+				wp.Invoke( pad, new object[] { Message.Create( pad.Handle, 0x101, (IntPtr)(int)Keys.ShiftKey, IntPtr.Zero ) } );
+				Selection( pad, 0, 10 );
+
 				// 再読み込みは確認してから
 				Answer( DialogResult.Yes );
 				Click( mp, CommandType.Reload );

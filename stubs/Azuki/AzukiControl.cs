@@ -374,7 +374,8 @@ namespace Sgry.Azuki.WinForms
 		void TakeSelectionFromBox()
 		{
 			if (pushing || !IsHandleCreated) return;
-			int s = Math.Min(base.SelectionStart, doc.Length), e = Math.Min(s + base.SelectionLength, doc.Length);
+			// Mono's SelectionLength counts line ends twice across lines; its SelectedText is right
+			int s = Math.Min(base.SelectionStart, doc.Length), e = Math.Min(s + base.SelectedText.Length, doc.Length);
 			doc.GetSelection(out int b, out int end);
 			if (s == b && e == end) return;
 			int a = doc.AnchorIndex, c;
