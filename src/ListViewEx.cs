@@ -70,6 +70,7 @@ namespace SYRIREL
 
 		private int clicks;
 		private bool inline;
+		private bool enter;
 		private IContainer components;
 
 		public ListViewEx()
@@ -271,15 +272,22 @@ namespace SYRIREL
 			if (EnableFocus() && !this.Focused)
 				this.Focus();
 		}
+		// Enter がこのリストで押された時だけ開く（一括リネームの欄の Enter は，離す前にフォーカスがここへ来る）
+		protected override void OnKeyDown(KeyEventArgs e)
+		{
+			if (e.KeyCode == Keys.Return) enter = true;
+			base.OnKeyDown(e);
+		}
 		protected override void OnKeyUp(KeyEventArgs e)
 		{
 			switch (e.KeyCode)
 			{
 				case Keys.Return:
-					if (inline)
+					if (inline || !enter)
 						inline = false;
 					else
 						Launch();
+					enter = false;
 					return;
 				case Keys.PageDown:
 				case Keys.PageUp:

@@ -1263,7 +1263,7 @@ namespace SYRIREL
 			SearchPanel.ListArea.SetupAppMenu( xEvent );
 
 			// ファイラビュワーの更新
-			if ( PanelMgr.NowPanel == PanelType.Filer )
+			if ( PanelMgr.FilerPanel != null )
 			{
 				PanelMgr.FilerPanel.ListArea.SetupAppMenu( xEvent );
 			}

@@ -326,6 +326,15 @@ namespace SYRIREL.Tests
 				Assert.Equal( "-o " + Path.Combine( root, "a.txt" ), WaitLines( Log( app ), 1 )[0] );
 				Assert.Equal( "1項目を記録で開きました", Status( w ) );
 
+				// メモの表示中に加えたアプリも，前に作られたファイルリストのメニューに出る
+				Select( w, root );
+				Select( w, Path.Combine( root, "a.txt" ) );
+				AppFile app2 = new AppFile( "二つ目", "/bin/sh" );
+				FileNodeTool.SetAppIconIndex( app2 );
+				Preference.apps.Add( app2 );
+				Call( w, "SetupAppMenu" );
+				Assert.NotNull( Find( w.PanelMgr.FilerPanel.ListArea.ContextMenuStrip.Items, app2 ) );
+
 				// 既定アプリ（関連付け）は Mono にはない：エラーを表示
 				Call( w, "DoCommand", CommandType.Launch );
 				Assert.Equal( "既定アプリを実行中にエラーが発生しました", Status( w ) );
@@ -393,8 +402,10 @@ namespace SYRIREL.Tests
 
 				foreach ( ListViewItem i in list.Items ) i.Selected = i.Text.Contains( "." );
 				string date = DateTime.Now.ToString( "yyyyMMdd" );
-				exec.PerformClick();
+				Call( filer, "OnComboBoxKeyPress", pattern, new KeyPressEventArgs( '\r' ) );
 				Pump( () => File.Exists( Path.Combine( docs, "d_02-" + date + ".md" ) ) );
+				Call( list, "OnKeyUp", new KeyEventArgs( Keys.Return ) );  // Enter を離すのはリストの上：ファイルは開かない
+				Assert.Equal( PanelType.Filer, w.PanelMgr.NowPanel );
 				Assert.True( File.Exists( Path.Combine( docs, "b_01-" + date + ".txt" ) ) );
 				Pump( () => list.Items.Cast<ListViewItem>().Count( i => i.SubItems[4].Text == "リネーム" ) == 2 );
 				Assert.Contains( Node( docs ).tree.Nodes.Cast<TreeNode>(), n => n.Text == "b_01-" + date + ".txt" );
