@@ -42,6 +42,7 @@ namespace SYRIREL
 
 		private AppFile default_app;
 		private bool autoFocus = false;
+		private bool searchPanelShown = false;	// 起動してから検索リストを開いたか
 
 		// キーボード関係
 		ImeMode prev_ime;
@@ -1644,6 +1645,13 @@ namespace SYRIREL
 		{
 			// show は切り替え前の状態
 			Splitter2.Panel2Collapsed = !show;
+
+			// Mono は折りたたみ中に設定した高さを使わないので，起動して初めて開く時に設定の高さにする
+			if ( show && !searchPanelShown )
+			{
+				searchPanelShown = true;
+				Splitter2.SplitterDistance = Preference.panel2_w;
+			}
 
 			// ボタンを押す前の非表示時にボタンの表示を＞になるように．
 			ShowSearchPanelButton.ImageIndex = show ? 37 : 36;

@@ -35,6 +35,8 @@ namespace SYRIREL.Tests
 				w.FileTree.SelectTree( Node( Path.Combine( root, "sub", "b.txt" ) ) );
 				Pump( () => w.PanelMgr.NowPanel == PanelType.MemoPad );
 				w.Size = new Size( 800, 555 );
+				Call( w, "SwitchSearchPanel", true );
+				Get<SplitContainer>( w, "Splitter2" ).SplitterDistance = 200;
 				w.Close();
 				Assert.True( File.Exists( Preference.path_file_pref ) );
 
@@ -43,6 +45,8 @@ namespace SYRIREL.Tests
 				Assert.Equal( Path.Combine( root, "sub", "b.txt" ), w.PanelMgr.NowFile.FullPath );
 				Assert.True( Node( Path.Combine( root, "sub" ) ).tree.IsExpanded );
 				Assert.Equal( new Size( 800, 555 ), w.Size );
+				Call( w, "SwitchSearchPanel", true );  // 検索リストは閉じた時の高さで開く
+				Assert.Equal( 200, Get<SplitContainer>( w, "Splitter2" ).SplitterDistance );
 				w.Close();
 			} );
 		}
