@@ -40,6 +40,7 @@ namespace SYRIREL
 		private List<Phrase> phrases;
 		private List<AppFile> apps;
 		private Dictionary<AppFile, AppFile> appOrigins = new Dictionary<AppFile, AppFile>();
+		private List<AppFile> urlBrowsers;		// URL を開くブラウザの一覧に並べたアプリ
 
 		private ListEditor<MemoSet> memoEd;
 		private ListEditor<HighlightParameter> hlEd;
@@ -108,6 +109,19 @@ namespace SYRIREL
 				case FirstTab.Application: TC.SelectedTab = tpApp; break;
 				default: TC.SelectedTab = tpMemo; break;
 			}
+		}
+
+		// URL を開くブラウザ（0:ブラウザパネル 1:デフォルトブラウザ 2～:URL を開くアプリ）の一覧を作り直す（選んでいたアプリは選んだまま）
+		private void FillUrlBrowsers( int index )
+		{
+			AppFile a = ( index >= 2 && index - 2 < urlBrowsers.Count ) ? urlBrowsers[ index - 2 ] : null;
+			urlBrowsers = apps.FindAll( b => b.burl );
+			while ( cmbUrlBrowser.Items.Count > 2 )
+			{
+				cmbUrlBrowser.Items.RemoveAt( 2 );
+			}
+			cmbUrlBrowser.Items.AddRange( urlBrowsers.ConvertAll( b => (object)b.name ).ToArray() );
+			cmbUrlBrowser.SelectedIndex = urlBrowsers.Contains( a ) ? urlBrowsers.IndexOf( a ) + 2 : ( index == 1 ) ? 1 : 0;
 		}
 
 		public bool HasUpdateFlag( Updates inFlag )
@@ -179,6 +193,8 @@ namespace SYRIREL
 			Set( ref Preference.browser_websearch, txtWebSearch.Text, 0 );
 			Set( ref Preference.browser_clear_cache, chkClear.Checked, 0 );
 			Set( ref Preference.browser_clear_span, (int)numClearSpan.Value, 0 );
+			FillUrlBrowsers( cmbUrlBrowser.SelectedIndex );
+			Set( ref Preference.memosets_browser, cmbUrlBrowser.SelectedIndex, 0 );
 
 			// スキン・ウィンドウ
 			Set( ref Preference.skin_type, temp_skin_type, Updates.Skin );
@@ -656,7 +672,7 @@ namespace SYRIREL
 		private TabPage tpMemo, tpOutline, tpPhrase, tpNewMemo, tpNewFolder, tpApp;
 		private TextBox txtMemoName, txtMemoExts, txtOutline, txtHlPattern, txtPhraseName, txtPhraseContent, txtNewMemo, txtNewFolder,
 			txtAppName, txtAppPath, txtAppExts, txtAppOptions, txtViewerExts, txtBrowserExts, txtWebSearch, txtSkinPath, txtTitle, txtImplicit;
-		private ComboBox cmbMemoType, cmbHlClass, cmbScale, cmbScheme, cmbSkinType, cmbEncode, cmbEol, cmbElements;
+		private ComboBox cmbMemoType, cmbHlClass, cmbScale, cmbScheme, cmbSkinType, cmbEncode, cmbEol, cmbElements, cmbUrlBrowser;
 		private CheckBox chkLogical, chkAppFolder, chkAppUrl, chkAppMulti, chkInherit, chkPopup, chkClear, chkVStyle,
 			chkInvisible, chkNodef, chkGhost, chkAboutSize, chkFolderSize;
 		private NumericUpDown numHlGroup, numClearSpan, numHistLen, numHistMax, numTimeout, numSearchKeys, numFilerKeys, numDropWidth;
@@ -814,6 +830,18 @@ namespace SYRIREL
 					ClearAllBrowserDataAsync();
 				}
 			} );
+			Lbl( p, "URL を開くブラウザ", 8, 192 );
+			cmbUrlBrowser = Cmb( p, 140, 192, 200, new object[] { "ブラウザパネル", "デフォルトブラウザ" }, 0 );
+			urlBrowsers = apps.FindAll( a => a.burl );
+			FillUrlBrowsers( Preference.memosets_browser );
+			TC.SelectedIndexChanged += delegate
+			{
+				if ( TC.SelectedTab == cmbUrlBrowser.Parent )	// アプリのページで変えたものも並べる
+				{
+					appEd.Store();
+					FillUrlBrowsers( cmbUrlBrowser.SelectedIndex );
+				}
+			};
 
 			// スキン・ウィンドウ
 			p = Page( TC, "スキン" );

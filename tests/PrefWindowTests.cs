@@ -48,9 +48,16 @@ namespace SYRIREL.Tests
 					Get<TextBox>( pw, "txtViewerExts" ).Text += "|tif";
 					Call( Get<object>( pw, "appEd" ), "Add" );
 					Get<TextBox>( pw, "txtAppName" ).Text = "touch";
+					Get<CheckBox>( pw, "chkAppUrl" ).Checked = true;
+
+					// URL を開くブラウザ：アプリのページで加えたものも並ぶ
+					ComboBox urlBrowser = Get<ComboBox>( pw, "cmbUrlBrowser" );
+					Get<TabControl>( pw, "TC" ).SelectedTab = (TabPage)urlBrowser.Parent;
+					urlBrowser.SelectedIndex = 2;
 				}, "GO1" );
 				Assert.Contains( "tif", Preference.viewer_exts );
 				Assert.Equal( "touch", Preference.apps[0].name );
+				Assert.Equal( 2, Preference.memosets_browser );
 				Assert.Contains( Get<ToolStripDropDownButton>( w, "AppButton" ).DropDownItems.Cast<ToolStripItem>(), i => i.Text == "touch" );
 
 				// 更新すると画像として現れる
