@@ -583,7 +583,10 @@ namespace SYRIREL
 			lpFileOp.hNameMappings = IntPtr.Zero;
 			lpFileOp.lpszProgressTitle = "ファイルをゴミ箱へ移動中";
 
-			ShellFile.SHFileOperation(ref lpFileOp);
+			if (ShellFile.SHFileOperation(ref lpFileOp) != 0 || lpFileOp.fAnyOperationsAborted)
+			{
+				mWin.OnDispError("ゴミ箱へ移動できません");
+			}
 		}
 
 		#endregion
@@ -601,11 +604,12 @@ namespace SYRIREL
 		public static void EnableMoveCopy(string dst, string[] srcs, DragEventArgs e)
 		{
 			bool b = false;
+			DragDropEffects effect = Control.MouseButtons == MouseButtons.Right ? DragDropEffects.Copy : DragDropEffects.Move;
 			foreach (string src in srcs)
 			{
-				b |= EnableMoveCopy(dst, src, e.AllowedEffect);
+				b |= EnableMoveCopy(dst, src, effect);
 			}
-			e.Effect = !b ? DragDropEffects.None : (Control.MouseButtons == MouseButtons.Right ? DragDropEffects.Copy : DragDropEffects.Move);
+			e.Effect = !b ? DragDropEffects.None : effect;
 		}
 		private static bool EnableMoveCopy(string dst, string src, DragDropEffects effect)
 		{

@@ -152,7 +152,7 @@ namespace SYRIREL
 					if (c0 == 0x1B && c1 == 0x24 && c2 == 0x40) return true;
 					if (c0 == 0x1B && c1 == 0x24 && c2 == 0x42) return true;
 				}
-				else if (i < j - 3)
+				if (i < j - 3)
 				{
 					byte c1 = bytes[i + 1];
 					byte c2 = bytes[i + 2];
@@ -160,7 +160,7 @@ namespace SYRIREL
 
 					if (c0 == 0x1B && c1 == 0x24 && c2 == 0x28 && c3 == 0x44) return true;
 				}
-				else if (i < j - 5)
+				if (i < j - 5)
 				{
 					byte c1 = bytes[i + 1];
 					byte c2 = bytes[i + 2];
@@ -268,7 +268,7 @@ namespace SYRIREL
 
 						if (c1 == 0xEF && c2 == 0xBB && c3 == 0xBF) {
 							// BOM check
-							existsBOM = true;
+							existsBOM = (i == 0);
 
 							i = i + 2; hitUTF8 = hitUTF8 + 3;
 
@@ -282,6 +282,8 @@ namespace SYRIREL
 							if (0xF0 <= c1 && c1 <= 0xF7 && 0x80 <= c2 && c2 <= 0xBF && 0x80 <= c3 && c3 <= 0xBF && 0x80 <= c4 && c4 <= 0xBF) {
 								// 4bytes
 								i = i + 3; hitUTF8 = hitUTF8 + 4;
+							} else {
+								return false;
 							}
 						} else {
 							return false;
@@ -356,7 +358,7 @@ namespace SYRIREL
 
 			foreach (var path in Directory.GetFiles(inPath))
 			{
-				if (path.Length < 260 && !IsInvisible(inPath))
+				if (path.Length < 260 && !IsInvisible(path))
 					total += GetFileLengthL(path);
 			}
 		}
@@ -459,14 +461,14 @@ namespace SYRIREL
 
 		public static string MySelectFolder(string folder)
 		{
-			var dialog = new FolderBrowserDialog();
+			using var dialog = new FolderBrowserDialog();
 			dialog.SelectedPath = folder;
 			return (dialog.ShowDialog() == DialogResult.OK) ? dialog.SelectedPath : null;
 		}
 
 		public static string MyOpenFileDialog(string path, string filter, ref int index)
 		{
-			var dialog = new OpenFileDialog();
+			using var dialog = new OpenFileDialog();
 			dialog.InitialDirectory = path;
 			dialog.Filter = filter;
 			dialog.FilterIndex = index;
@@ -487,7 +489,7 @@ namespace SYRIREL
 
 		public static string MySaveFileDialog(string name, string filter, ref int index)
 		{
-			var dialog = new SaveFileDialog();
+			using var dialog = new SaveFileDialog();
 			dialog.Filter = filter;
 			dialog.FileName = name;
 			dialog.FilterIndex = index;

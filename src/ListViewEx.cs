@@ -208,7 +208,7 @@ namespace SYRIREL
 								for (int j = 0; j < files.Count; j++)
 								{
 									fi = files[j];
-									if (files[j] != null && fi != fn && fi.FullPath.StartsWith(path))
+									if (files[j] != null && fi != fn && fi.FullPath.StartsWith(path + Path.DirectorySeparatorChar))
 										files[j] = null;
 								}
 							}
@@ -471,7 +471,8 @@ namespace SYRIREL
 				node = (FileNode)item.Tag;
 				if (node == inFile)
 				{
-					item.SubItems[1].Text = FileTool.GetFileLength(node, Preference.filer_aboutsize);
+					item.SubItems[1].Text = FileTool.GetFileLength(node, Preference.filer_aboutsize, out long len);
+					item.SubItems[1].Tag = len;
 					item.SubItems[2].Text = FileTool.GetModifiedDate(path);
 					break;
 				}
@@ -587,7 +588,7 @@ namespace SYRIREL
 						ret = WinAPI.CompareString(xs, ys);
 						break;
 					case ComparerMode.Size:
-						ret = (((long)ix.SubItems[column].Tag > (long)iy.SubItems[column].Tag) ? 1 : -1);
+						ret = ((long)ix.SubItems[column].Tag).CompareTo((long)iy.SubItems[column].Tag);
 						break;
 				}
 

@@ -932,7 +932,7 @@ namespace SYRIREL
 		// ルートフォルダを編集します
 		private async void OpenEditRootWindow()
 		{
-			EditRootWindow theWin = new EditRootWindow();
+			using EditRootWindow theWin = new EditRootWindow();
 
 			if ( theWin.ShowDialog() == DialogResult.OK )
 			{

@@ -193,7 +193,7 @@ namespace SYRIREL
 					int caret = ui.Document.CaretIndex;
 					int idx = outline_parameters.FindIndex(delegate(OutlineParameter q) { return q.Begin > caret; });
 					if (idx < 0)
-						idx = outline_parameters.FindIndex(delegate(OutlineParameter q) { return q.Begin > 0; });
+						idx = outline_parameters.FindIndex(delegate(OutlineParameter q) { return q.Begin >= 0; });
 					OutlineParameter p = outline_parameters[idx];
 					GotoSelection(p.End, p.Begin);
 					SelectOutlineList(idx);
@@ -365,7 +365,7 @@ namespace SYRIREL
 							break;
 						case CommandType.SearchWeb:
 							OpenURL(Preference.browser_websearch
-							                  .Replace("%s", Uri.EscapeUriString(MemoPad.GetSelectedText())));
+							                  .Replace("%s", Uri.EscapeDataString(MemoPad.GetSelectedText())));
 							break;
 					}
 				}
@@ -833,15 +833,17 @@ namespace SYRIREL
 				MemoPad.Document.BeginUndo();
 			while (index >= 0 && index < MemoPad.Document.Length)
 			{
-				SearchResult result = MemoPad.Document.FindNext(rex, index, MemoPad.Document.Length);
 				try
 				{
+					SearchResult result = MemoPad.Document.FindNext(rex, index, MemoPad.Document.Length);
 					if (result != null)
 					{
 						rep = rex.Replace(MemoPad.Document.GetTextInRange(result.Begin, result.End), inReplace);
 						MemoPad.Document.Replace(rep, result.Begin, result.End);
 						index = result.Begin + rep.Length;
 						MemoPad.Document.SetSelection(result.Begin, index);
+						if (result.Begin == result.End)  // 空の一致は次の文字から探す
+							index++;
 						cnt++;
 						if (inType == CommandType.ReplaceFind)  // 置換後検索
 						{
@@ -858,6 +860,8 @@ namespace SYRIREL
 				}
 				catch (RegexMatchTimeoutException)
 				{
+					if (inType == CommandType.ReplaceAll)  // 全置換
+						MemoPad.Document.EndUndo();
 					return FindResult.Timeout;
 				}
 			}
@@ -1223,9 +1227,11 @@ namespace SYRIREL
 					lines[i] = MemoPad.Document.GetLineContent(i);
 				MemoPad.Document.Replace(String.Join(eol, lines), 0, MemoPad.Document.Length);
 
-				SaveFile2();
-				MemoPad.ClearHistory();
-				MemoPad.Document.IsDirty = false;
+				if (SaveFile2())
+				{
+					MemoPad.ClearHistory();
+					MemoPad.Document.IsDirty = false;
+				}
 				EnableControls(true);
 				DispEolCode(index);
 			}
@@ -1243,9 +1249,11 @@ namespace SYRIREL
 			if (encode_index != index)
 			{
 				encode_index = index;
-				SaveFile2();  // 文字コード変更は即保存する（バイナリで処理されダーティをもたないから）
-				MemoPad.ClearHistory();
-				MemoPad.Document.IsDirty = false;
+				if (SaveFile2())  // 文字コード変更は即保存する（バイナリで処理されダーティをもたないから）
+				{
+					MemoPad.ClearHistory();
+					MemoPad.Document.IsDirty = false;
+				}
 				EnableControls(true);
 				DispEncode(index);
 			}
@@ -1303,6 +1311,8 @@ namespace SYRIREL
 		public async void UpdateOutlineParameters(int topIndex, int[] selectedIndex)
 		{
 			outline_parameters = new List<OutlineParameter>();
+			var parameters = new List<OutlineParameter>();
+			String text = MemoPad.Text;  // 作業スレッドでは控えた本文とリストだけを扱う
 			await Task.Run(delegate
 			{
 				Match m;
@@ -1310,7 +1320,7 @@ namespace SYRIREL
 				foreach (var ex in outline_excludes)
 				{
 					ex.ranges = new List<int[]>();
-					foreach (Match em in ex.rex.Matches(MemoPad.Text))
+					foreach (Match em in ex.rex.Matches(text))
 					{
 						if (em.Success)
 							ex.ranges.Add(new int[]{em.Index, em.Index + em.Length});
@@ -1319,7 +1329,7 @@ namespace SYRIREL
 
 				foreach (Regex rex in outline_regexes)
 				{
-					m = rex.Match(MemoPad.Text);
+					m = rex.Match(text);
 					while (m.Success)
 					{
 						if (!outline_excludes.Exists(delegate(ExcludeParameter p) { return p.ranges.Exists(delegate(int[] q) { return m.Index > q[0] && m.Index < q[1]; }); }))
@@ -1330,14 +1340,15 @@ namespace SYRIREL
 								foreach (var rp in outline_replaces)
 									s = rp.rex.Replace(s, rp.replace);
 							}
-							outline_parameters.Add(new OutlineParameter(s, m.Index, m.Index + m.Length));
+							parameters.Add(new OutlineParameter(s, m.Index, m.Index + m.Length));
 						}
 						m = m.NextMatch();
 					}
 				}
-				if (outline_parameters.Count > 1)
-					outline_parameters.Sort(delegate(OutlineParameter x, OutlineParameter y) { return x.Begin > y.Begin ? 1 : -1; });
+				if (parameters.Count > 1)
+					parameters.Sort(delegate(OutlineParameter x, OutlineParameter y) { return x.Begin > y.Begin ? 1 : -1; });
 			});
+			outline_parameters = parameters;
 			if (InvokeRequired)
 				Invoke((MethodInvoker)delegate { DispOutlineList(outline_parameters.ToArray(), topIndex, selectedIndex); });
 			else

@@ -451,11 +451,11 @@ namespace SYRIREL
 		}
 
 		// 指定パネルで表示する
-		public void DispAll(PanelType inPanel)
+		public async void DispAll(PanelType inPanel)
 		{
 			block	=true;
 			DispName();
-			DispContent(inPanel);
+			await DispContent(inPanel);
 			block	=false;
 		}
 
@@ -472,7 +472,7 @@ namespace SYRIREL
 		/// <summary>
 		/// メインコンテンツを表示する
 		/// </summary>
-		private async void DispContent(PanelType inPanel)
+		private async Task DispContent(PanelType inPanel)
 		{
 			if (inPanel != NowPanel)
 			{	// パネルを変更する

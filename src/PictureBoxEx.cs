@@ -118,6 +118,9 @@ namespace SYRIREL
         public void DisplayImage(string path)
         {
             SetScroll(new Point(0, 0));
+            var old = Canvas.Image;
+            Canvas.Image = null;
+            old?.Dispose();
 
             try {
                 using (var fs = new System.IO.FileStream(

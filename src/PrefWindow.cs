@@ -496,7 +496,8 @@ namespace SYRIREL
 		// フォントの選択（選ばれたら true）
 		private bool ChooseFont( ref string name, ref float size )
 		{
-			using ( FontDialog d = new FontDialog() { Font = new Font( name, size ) } )
+			using ( Font f = new Font( name, size ) )
+			using ( FontDialog d = new FontDialog() { Font = f } )
 			{
 				if ( d.ShowDialog( this ) != DialogResult.OK )
 				{

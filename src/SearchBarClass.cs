@@ -210,6 +210,7 @@ namespace SYRIREL
 				}
 				case CommandType.ScanFile:
 				{
+					if(!ScanFileButton.Enabled) break;	// 全体検索中は検索式を入れ替えない
 					var result = ParseSearchText(SearchCombo.ComboBox.Text);
 					if(result == FindResult.Success)
 					{
@@ -266,6 +267,7 @@ namespace SYRIREL
 					break;
 				default:
 				{
+					if(!ScanFileButton.Enabled) break;	// 全体検索中は検索式を入れ替えない
 					var result = ParseSearchText(SearchCombo.ComboBox.Text);
 					if(result == FindResult.Success)
 					{
@@ -423,7 +425,7 @@ namespace SYRIREL
 						{
 							//サイズ
 							if(long.TryParse(match.Groups["v"].Value, out long lint))
-								eq.v = lint.ToString("X8");
+								eq.v = lint.ToString("X16");
 							else
 								return FindResult.LongIntError;			// 整数書式エラー
 						}
@@ -476,7 +478,7 @@ namespace SYRIREL
 						case SearchElement.title	: text = inFile.Title												; break;
 						case SearchElement.ext		: text = inFile.Ext													; break;
 						case SearchElement.content	: if(inFile.type == FileType.Memo) text = FileTool.Load(filepath)	; break;
-						case SearchElement.size		: if(inFile.IsFile) text = FileTool.GetFileLengthL(filepath).ToString("X8")			; break;
+						case SearchElement.size		: if(inFile.IsFile) text = FileTool.GetFileLengthL(filepath).ToString("X16")			; break;
 						case SearchElement.modified	: text = FileTool.GetModifiedDate(filepath)							; break;
 						case SearchElement.added	: text = FileTool.GetAddedDate(filepath)							; break;
 					}
@@ -776,7 +778,7 @@ namespace SYRIREL
 				match = rex_cmp.Match(inCombo.Text, pos);
 				if(match.Success && match.Index == pos)
 				{
-					if(match.Groups[2].Value == "//")
+					if(match.Groups[4].Value == "//")
 						pos = match.Index + match.Length;
 					else
 						return false;

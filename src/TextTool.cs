@@ -75,7 +75,7 @@ namespace SYRIREL
         public static string CharString(string c, string s)
         {
             int cLen = 1;
-            if (s.Length > 0 && !int.TryParse(s, out cLen))
+            if (s.Length > 0 && (!int.TryParse(s, out cLen) || cLen < 0))
             {
                 return "<書式エラー>";
             }

@@ -83,7 +83,7 @@ namespace SYRIREL
                             freeWid -= i.Margin.Horizontal;
                         }
                     }
-                    else
+                    else if (i.Available)
                     {
                         freeWid -= i.Width;
                         freeWid -= i.Margin.Horizontal;
@@ -94,6 +94,10 @@ namespace SYRIREL
             if (count > 1)
             {
                 freeWid /= count;
+            }
+            if (freeWid < DefaultSize.Width)
+            {
+                freeWid = DefaultSize.Width;
             }
 
             Size rc = base.GetPreferredSize(constrainingSize);

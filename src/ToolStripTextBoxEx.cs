@@ -28,7 +28,7 @@ namespace SYRIREL
             int textBoxCount = 0;
             foreach (ToolStripItem item in Owner.Items)
             {
-                if (!item.IsOnOverflow)
+                if (!item.IsOnOverflow && item.Available)
                 {
                     if (item is ToolStripTextBoxEx)
                     {

@@ -563,7 +563,8 @@ namespace SYRIREL
                     }
                     if (FileTool.IsInvisible(subdir) && !Preference.file_entry_invisible) continue;
                     var node = inFile.AddFolder(subdir);
-                    LoadFileNode(node);
+                    try { LoadFileNode(node); }
+                    catch (UnauthorizedAccessException) { FileTool.RecordError("AccessDenied : " + subdir); }
                 }
 
                 // ディレクトリにあるファイルを束ねてインスタンス化

@@ -85,14 +85,14 @@ namespace SYRIREL
                                 }
 
                                 var multi = options.ToLower().Contains("m");
+                                var igcase = options.ToLower().Contains("i");
                                 if (multiline.Length > 0)
                                 {
-                                    var igcase = options.ToLower().Contains("i");
                                     AddEnclosure(cond[0], cond[1], klass, multi, multiline[0], igcase);
                                 }
                                 else
                                 {
-                                    AddEnclosure(cond[0], cond[1], klass, multi);
+                                    AddEnclosure(cond[0], cond[1], klass, multi, '\0', igcase);
                                 }
                             }
                         }

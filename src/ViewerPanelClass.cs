@@ -271,7 +271,9 @@ namespace SYRIREL
 
         public void ClearContent()
         {
+            var old = PB.Canvas.Image;
             PB.Canvas.Image = null;
+            old?.Dispose();
         }
 
         protected override void Dispose(bool disposing)

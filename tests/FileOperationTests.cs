@@ -220,6 +220,9 @@ namespace SYRIREL.Tests
 				Assert.Equal( DragDropEffects.None, e.Effect );
 				FileNodeTool.EnableMoveCopy( root, new[] { Path.Combine( pics, "a.txt" ) }, e );
 				Assert.Equal( DragDropEffects.Move, e.Effect );
+				// 移動もコピーも許すドラッグでも，同じフォルダへの移動は受けない
+				FileNodeTool.EnableMoveCopy( pics, new[] { Path.Combine( pics, "a.txt" ) }, e );
+				Assert.Equal( DragDropEffects.None, e.Effect );
 				w.Close();
 			} );
 		}

@@ -228,6 +228,14 @@ namespace SYRIREL.Tests
 				Assert.Equal( Encoding.GetEncoding( 932 ).GetBytes( "あ\r\nい\r\nう" ), File.ReadAllBytes( path ) );
 				Assert.Equal( "Shift_JIS", Status( w, "MenuEncode" ) );
 				Assert.False( pad.CanUndo );
+
+				// 書き込めないときは，編集と元に戻す履歴を残す
+				pad.Document.Replace( "え", 0, 0 );
+				File.Delete( path );
+				Directory.CreateDirectory( path );
+				Get<ToolStripDropDownButton>( w, "MenuEolCode" ).DropDownItems[2].PerformClick();
+				Assert.True( pad.Document.IsDirty );
+				Assert.True( pad.CanUndo );
 				w.Close();
 			} );
 		}
@@ -365,6 +373,12 @@ namespace SYRIREL.Tests
 				Assert.Equal( "@r A.PLE", find.Text );
 				bar.DoCommand2( CommandType.Find );
 				Selection( pad, 18, 23 );
+				string text = find.Text;
+				find.Text = "name//abc";
+				find.SelectionStart = 0;
+				bar.DoCommand2( CommandType.InsertOption_i );
+				Assert.Equal( "name//@i abc", find.Text );
+				find.Text = text;
 
 				// 属性メニューで編集不可にすると編集を受け付けない
 				ToolStripDropDownButton attr = Get<ToolStripDropDownButton>( w, "MenuAttribute" );
@@ -427,6 +441,14 @@ namespace SYRIREL.Tests
 				Assert.Equal( FindResult.NoMatch, mp.Replace( new Regex( "^" ), "x", CommandType.ReplaceAll ) );
 				Assert.Equal( FindResult.NoMatch, mp.Replace( new Regex( "z" ), "x", CommandType.ReplaceAll ) );
 				Assert.Equal( "aaaaaa\nc@b", mp.MemoPad.Text );
+				// 時間切れは知らせ，元に戻すのまとまりを閉じる
+				Preference.regex_timeout = 0.05;
+				mp.MemoPad.Document.Replace( new string( 'a', 30 ), 0, 0 );
+				string before = mp.MemoPad.Text;
+				Assert.Equal( FindResult.Timeout, mp.Replace( new Regex( "(a+)+b" ), "x", CommandType.ReplaceAll ) );
+				Assert.Equal( FindResult.Success, mp.Replace( new Regex( "c" ), "d", CommandType.ReplaceAll ) );
+				mp.MemoPad.Undo();
+				Assert.Equal( before, mp.MemoPad.Text );
 				w.Close();
 			} );
 		}

@@ -270,6 +270,7 @@ namespace SYRIREL.Tests
 			{
 				string dir = NewSettings();
 				string root = MakeFiles( NewRoot( dir ) );
+				File.WriteAllText( P( root, "a0.txt" ), new string( 'x', 10000000 ) );
 				MainWindow w = Start();
 				ToolStripComboBoxEx box = Get<ToolStripComboBoxEx>( Bar( w ), "SearchCombo" );
 				Assert.True( box.ComboBox.Width == box.Width && box.Width > 20 );	// Mono でも入力できる幅
@@ -278,6 +279,16 @@ namespace SYRIREL.Tests
 				Assert.Equal( new[] { "f10.txt", "f2.txt" }, Listed( w ).OrderBy( s => s ) );
 				Assert.False( Get<SplitContainer>( w, "Splitter2" ).Panel2Collapsed );
 				Assert.Equal( "name//@r ^f\\d", Combo( w ).Items[0] );
+
+				// 全体検索中の検索（Enter, F3）は，その検索式を入れ替えない（大きな a0.txt を読む間に）
+				w.SearchPanel.Clear();
+				Combo( w ).Text = "content//second";
+				Bar( w ).DoCommand2( CommandType.ScanFile );
+				Combo( w ).Text = "content//hello";
+				Bar( w ).DoCommand2( CommandType.FindNext );
+				Combo( w ).Text = "content//second";
+				Pump( () => Get<ToolStripButton>( Bar( w ), "ScanFileButton" ).Enabled, 20000 );
+				Assert.Equal( new[] { "f10.txt" }, Listed( w ) );
 
 				// 誤りは色と文言で
 				Scan( w, "size>1k" );
@@ -304,7 +315,7 @@ namespace SYRIREL.Tests
 				Bar( w ).DoCommand2( CommandType.RemoveSearchText );
 				w.Close();
 				w = Restart( dir );
-				Assert.Equal( new object[] { "hello" }, Combo( w ).Items.Cast<object>() );
+				Assert.Equal( new object[] { "hello", "content//second" }, Combo( w ).Items.Cast<object>() );
 				w.Close();
 			} );
 		}
@@ -331,7 +342,7 @@ namespace SYRIREL.Tests
 				Assert.False( eq[0][0].result );
 				Assert.Equal( SearchElement.name, eq[0][0].element );
 				Assert.Equal( SearchOperator.GE, eq[0][1].op );
-				Assert.Equal( "0000000A", eq[0][1].v );
+				Assert.Equal( "000000000000000A", eq[0][1].v );
 				Assert.Equal( SearchElement.ext, eq[1][0].element );
 				Assert.Equal( "メモ", Get<System.Text.RegularExpressions.Regex>( bar, "what_rex" ).ToString() );
 			} );

@@ -51,6 +51,14 @@ namespace SYRIREL.Tests
 				pad.Document.Replace( "# D\n", pad.TextLength, pad.TextLength );
 				Call( outline, "OnEnter", System.EventArgs.Empty );
 				Pump( () => outline.ListArea.Items.Count == 4 );
+
+				// 見出しが先頭の一つだけでも，Ctrl+Shift+Down はそこへ戻る
+				pad.Document.Replace( "# A\nx\n", 0, pad.TextLength );
+				Call( outline, "OnEnter", System.EventArgs.Empty );
+				Pump( () => outline.ListArea.Items.Count == 1 );
+				pad.SetSelection( pad.TextLength, pad.TextLength );
+				Key( pad, Keys.Control | Keys.Shift | Keys.Down );
+				Assert.Equal( "# A", pad.GetSelectedText() );
 				w.Close();
 			} );
 		}

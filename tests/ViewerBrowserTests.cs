@@ -100,11 +100,14 @@ namespace SYRIREL.Tests
 				w.Size = new Size( 900, 650 );
 				ToolStripStatusLabel info = Get<ToolStripStatusLabel>( w, "Info" );
 
+				Image prev = null;
 				foreach ( string name in new[] { "big.png", "b.jpg", "c.gif", "d.bmp", "e.webp" } )
 				{
 					Select( w, Path.Combine( root, name ), PanelType.Viewer );
 					Image img = w.PanelMgr.ViewerPanel.PB.Canvas.Image;
 					Assert.NotNull( img );
+					if ( prev != null ) Assert.Throws<ArgumentException>( () => prev.Width );	// 前の絵は解放済み
+					prev = img;
 					Assert.StartsWith( img.Width + " X " + img.Height + " px", info.Text );
 					Color shown = OnScreen( w.PanelMgr.ViewerPanel.PB.Canvas, new Point( 1, 1 ) ), pixel = ( (Bitmap)img ).GetPixel( 1, 1 );
 					Assert.True( Math.Abs( shown.R - pixel.R ) + Math.Abs( shown.G - pixel.G ) + Math.Abs( shown.B - pixel.B ) < 24, name + ": " + shown );
