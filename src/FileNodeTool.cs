@@ -458,7 +458,7 @@ namespace SYRIREL
 		}
 		public static bool RenameCommon(FileNode inFile, string title, string ext, out string msg)
 		{
-			if (!ExistsSamePath(inFile.parent.FullPath, title, ext))
+			if (Equ(inFile.Title, inFile.Ext, title, ext) || !ExistsSamePath(inFile.parent.FullPath, title, ext))
 			{
 				try
 				{

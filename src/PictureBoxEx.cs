@@ -145,7 +145,7 @@ namespace SYRIREL
         public void Copy()
         {
             if (Canvas != null && Canvas.Image != null) {
-                Clipboard.SetImage(Canvas.Image);
+                Clipboard.SetImage((Image)Canvas.Image.Clone());  // 表示中の絵は次の絵で解放する
             }
         }
 

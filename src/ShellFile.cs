@@ -60,11 +60,50 @@ namespace SYRIREL
         }
 
         /// <summary>
+        /// 32ビットのプロセスでの SHFILEOPSTRUCT（shellapi.h は 1 バイト詰め）
+        /// </summary>
+        [StructLayout(LayoutKind.Sequential, Pack = 1)]
+        private struct SHFILEOPSTRUCT32
+        {
+            public IntPtr hwnd;
+            public FOFunc wFunc;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string pFrom;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string pTo;
+            public FOFlags fFlags;
+            public bool fAnyOperationsAborted;
+            public IntPtr hNameMappings;
+            [MarshalAs(UnmanagedType.LPWStr)]
+            public string lpszProgressTitle;
+        }
+
+        /// <summary>
         /// ファイル操作を実行する
         /// </summary>
         /// <param name="lpFileOp">操作情報パラメータ</param>
-        [DllImport("Shell32.dll", CharSet = CharSet.Unicode)]
-        public static extern int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp);
+        public static int SHFileOperation(ref SHFILEOPSTRUCT lpFileOp)
+        {
+            if (IntPtr.Size != 4)
+            {
+                return SHFileOperation64(ref lpFileOp);
+            }
+            SHFILEOPSTRUCT32 op = new SHFILEOPSTRUCT32
+            {
+                hwnd = lpFileOp.hwnd, wFunc = lpFileOp.wFunc, pFrom = lpFileOp.pFrom, pTo = lpFileOp.pTo,
+                fFlags = lpFileOp.fFlags, hNameMappings = lpFileOp.hNameMappings, lpszProgressTitle = lpFileOp.lpszProgressTitle
+            };
+            int ret = SHFileOperation32(ref op);
+            lpFileOp.fAnyOperationsAborted = op.fAnyOperationsAborted;
+            lpFileOp.hNameMappings = op.hNameMappings;
+            return ret;
+        }
+
+        [DllImport("Shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHFileOperation")]
+        private static extern int SHFileOperation64(ref SHFILEOPSTRUCT lpFileOp);
+
+        [DllImport("Shell32.dll", CharSet = CharSet.Unicode, EntryPoint = "SHFileOperation")]
+        private static extern int SHFileOperation32(ref SHFILEOPSTRUCT32 lpFileOp);
 
     }
 }

@@ -95,10 +95,6 @@ namespace SYRIREL
             {
                 freeWid /= count;
             }
-            if (freeWid < DefaultSize.Width)
-            {
-                freeWid = DefaultSize.Width;
-            }
 
             Size rc = base.GetPreferredSize(constrainingSize);
 

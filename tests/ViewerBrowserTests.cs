@@ -138,6 +138,7 @@ namespace SYRIREL.Tests
 				v.PB.SetScroll( new Point( 120, 90 ) );
 				Select( w, Path.Combine( root, "b.jpg" ), PanelType.Viewer );
 				Assert.Equal( "100%", zoom.ComboBox.Text );
+				Clipboard.GetImage();	// 写した絵は別の絵を見ても解放されていない（Mono はここで絵を直列化する）
 				Select( w, big, PanelType.Viewer );
 				Pump( () => v.PB.Scroll_X.Value == 120 && v.PB.Scroll_Y.Value == 90 );
 				Assert.Equal( "75%", zoom.ComboBox.Text );
