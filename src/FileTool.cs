@@ -282,8 +282,6 @@ namespace SYRIREL
 							if (0xF0 <= c1 && c1 <= 0xF7 && 0x80 <= c2 && c2 <= 0xBF && 0x80 <= c3 && c3 <= 0xBF && 0x80 <= c4 && c4 <= 0xBF) {
 								// 4bytes
 								i = i + 3; hitUTF8 = hitUTF8 + 4;
-							} else {
-								return false;
 							}
 						} else {
 							return false;
