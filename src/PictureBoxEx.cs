@@ -115,12 +115,18 @@ namespace SYRIREL
             return false;
         }
 
-        public void DisplayImage(string path)
+        // 表示中の絵を外して解放する
+        public void ClearImage()
         {
-            SetScroll(new Point(0, 0));
             var old = Canvas.Image;
             Canvas.Image = null;
             old?.Dispose();
+        }
+
+        public void DisplayImage(string path)
+        {
+            SetScroll(new Point(0, 0));
+            ClearImage();
 
             try {
                 using (var fs = new System.IO.FileStream(

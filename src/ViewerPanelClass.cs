@@ -271,9 +271,7 @@ namespace SYRIREL
 
         public void ClearContent()
         {
-            var old = PB.Canvas.Image;
-            PB.Canvas.Image = null;
-            old?.Dispose();
+            PB.ClearImage();
         }
 
         protected override void Dispose(bool disposing)
