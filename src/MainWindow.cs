@@ -276,7 +276,7 @@ namespace SYRIREL
 			SearchBar.SetAutoFocus += new NoArgEventHandler( SetAutoFocus );
 			SearchBar.ResetAutoFocus += new NoArgEventHandler( ResetAutoFocus );
 			SearchBar.ShowPanel += new BooleanEventHandler( SwitchSearchPanel );
-			SearchBar.SwicthPanel += new NoArgEventHandler( SwitchSearchPanel );
+			SearchBar.SwitchPanel += new NoArgEventHandler( SwitchSearchPanel );
 			SearchBar.MemoFind += new MemoFindEventHandler( PanelMgr.Find );
 			SearchBar.MemoFindNext += new MemoFindEventHandler( PanelMgr.FindNext );
 			SearchBar.MemoFindPrev += new MemoFindEventHandler( PanelMgr.FindPrev );
@@ -346,7 +346,7 @@ namespace SYRIREL
 			default_app = new AppFile();
 
 			// 検索強調の表示領域を登録
-			Sgry.Azuki.Marking.Register( new MarkingInfo( 30, "検索強調" ) );
+			Sgry.Azuki.Marking.Register( new MarkingInfo( MemoSetTool.search_result_marking, "検索強調" ) );
 		}
 
 		#endregion
@@ -1467,13 +1467,13 @@ namespace SYRIREL
 		// メモセットメニューの表示
 		private void OnMenuMemoSetOpening( object sender, EventArgs e )
 		{
-			EventHandler xEvent = new EventHandler( OnSelectMemoSet );
+			EventHandler handler = new EventHandler( OnSelectMemoSet );
 			MenuMemoSet.DropDownItems.Clear();
 			ToolStripMenuItem item;
 			foreach (MemoSet set in Preference.memosets)
 			{
 				MenuMemoSet.DropDownItems.Add(
-					item = ToolStripTool.NewContextMenuItem( set.name, set.name, xEvent ) );
+					item = ToolStripTool.NewContextMenuItem( set.name, set.name, handler ) );
 				item.Checked = ( set.name == PanelMgr.MemoPanel.mAux.memo_name );
 			}
 		}
@@ -1544,8 +1544,7 @@ namespace SYRIREL
 				// IME
 				if ( init || ( prev_ime != PanelMgr.MemoPanel.MemoPad.ImeMode ) )
 				{
-					ImeMode newval = prev_ime = PanelMgr.MemoPanel.MemoPad.ImeMode;
-					Preference.memo_imemode = newval;
+					Preference.memo_imemode = prev_ime = PanelMgr.MemoPanel.MemoPad.ImeMode;
 					switch ( prev_ime )
 					{
 						case ImeMode.Hiragana:
@@ -1637,7 +1636,7 @@ namespace SYRIREL
 			Splitter1.Panel1Collapsed = !show;
 
 			// ボタンを押す前の非表示時にボタンの表示を＜になるように．
-			ShowSidePanelButton.ImageIndex = show ? 12 : 11;
+			ShowSidePanelButton.ImageIndex = (int)( show ? IconType24.Hide2 : IconType24.Show2 );
 		}
 
 		// 検索リスト・ツリーの表示/非表示
@@ -1654,7 +1653,7 @@ namespace SYRIREL
 			}
 
 			// ボタンを押す前の非表示時にボタンの表示を＞になるように．
-			ShowSearchPanelButton.ImageIndex = show ? 37 : 36;
+			ShowSearchPanelButton.ImageIndex = (int)( show ? IconType24.Hide : IconType24.Show );
 		}
 
 		// 検索リスト・ツリーの表示/非表示

@@ -41,9 +41,9 @@ namespace SYRIREL
 		private ToolStripButton   WordWrapButton;
 		private ToolStripMenuItem WordWrapMenuItem;
 		private char      cEol = '\n';
-		private int       prevCarerIndex = 0;  // 最後に記憶したキャレット位置
+		private int       prevCaretIndex = 0;  // 最後に記憶したキャレット位置
 		private int       prevLineIndex = 0;   // 最後に記憶したキャレット位置の行インデックス
-		private Regex     rex_env1, rex_env2, rex_env3, rex_env4;
+		private Regex     rex_env, rex_env_caret, rex_env_split, rex_env_escape;
 		private List<OutlineParameter>  outline_parameters;
 		private List<Regex>             outline_regexes;
 		private List<ReplaceParameter>  outline_replaces;
@@ -217,12 +217,12 @@ namespace SYRIREL
 				}
 			});
 // 環境パターン
-			rex_env1 = new Regex(@"\{\{((?<key>now|select|clip)(:(?<val>.+?[^\\\\]))?|(?<key>spc|spcw|tab|eol)(:(?<val>\d+))?)\}\}", RegexOptions.IgnoreCase);
-			rex_env2 = new Regex(@"\{\{caret(:(.+?[^\\\\]))?\}\}", RegexOptions.IgnoreCase);
-			rex_env3 = new Regex(@"(?<!\\)/");
-			rex_env4 = new Regex(@"\\(/|\})");
+			rex_env = new Regex(@"\{\{((?<key>now|select|clip)(:(?<val>.+?[^\\\\]))?|(?<key>spc|spcw|tab|eol)(:(?<val>\d+))?)\}\}", RegexOptions.IgnoreCase);
+			rex_env_caret = new Regex(@"\{\{caret(:(.+?[^\\\\]))?\}\}", RegexOptions.IgnoreCase);
+			rex_env_split = new Regex(@"(?<!\\)/");
+			rex_env_escape = new Regex(@"\\(/|\})");
 
-			MemoPad.ImeMode = (ImeMode)Preference.memo_imemode;
+			MemoPad.ImeMode = Preference.memo_imemode;
 			block = false;
 		}
 
@@ -336,9 +336,9 @@ namespace SYRIREL
 							break;
 						case CommandType.SubPhraseRemove:
 							Preference.phrases.Remove((Phrase)sourceItem.Tag);
-							ToolStripItem  item2 = sourceItem.OwnerItem;
-							var list = item2.GetType() == typeof(ToolStripMenuItem) ?
-							               ((ToolStripMenuItem)item2).DropDownItems : ((ToolStripDropDownButton)item2).DropDownItems;
+							ToolStripItem  owner = sourceItem.OwnerItem;
+							var list = owner.GetType() == typeof(ToolStripMenuItem) ?
+							               ((ToolStripMenuItem)owner).DropDownItems : ((ToolStripDropDownButton)owner).DropDownItems;
 							list.Remove(sourceItem);
 							break;
 						case CommandType.SetWordWrap:
@@ -358,7 +358,7 @@ namespace SYRIREL
 							FindSelectedText(MemoPad.GetSelectedText());
 							break;
 						case CommandType.ResetFind:
-							MemoPad.Document.WatchPatterns.Get(30).Pattern = new Regex(String.Empty);
+							MemoPad.Document.WatchPatterns.Get(MemoSetTool.search_result_marking).Pattern = new Regex(String.Empty);
 							MemoPad.Refresh();
 							SearchRegex = null;
 							EnableControls(false);
@@ -521,31 +521,31 @@ namespace SYRIREL
 				}
 				else
 				{
-					if (MemoPad.CaretIndex == prevCarerIndex)
+					if (MemoPad.CaretIndex == prevCaretIndex)
 						return;
-					if (prevCarerIndex > MemoPad.Document.Length)  // 文字数が減ってしまった場合を対策
-						prevCarerIndex = prevLineIndex = 0;
+					if (prevCaretIndex > MemoPad.Document.Length)  // 文字数が減ってしまった場合を対策
+						prevCaretIndex = prevLineIndex = 0;
 					
 					int  i = 0;
-					if (MemoPad.CaretIndex > prevCarerIndex)
+					if (MemoPad.CaretIndex > prevCaretIndex)
 					{
-						for (int c = prevCarerIndex; c < MemoPad.CaretIndex; c++)
+						for (int c = prevCaretIndex; c < MemoPad.CaretIndex; c++)
 						{
 							if (MemoPad.Document[c] == cEol)
 								i++;
 						}
 						line = prevLineIndex + i;
 					}
-					else  // MemoPad.CaretIndex < prevCarerIndex
+					else  // MemoPad.CaretIndex < prevCaretIndex
 					{
-						for (int c = MemoPad.CaretIndex; c < prevCarerIndex; c++)
+						for (int c = MemoPad.CaretIndex; c < prevCaretIndex; c++)
 						{
 							if (MemoPad.Document[c] == cEol)
 								i++;
 						}
 						line = prevLineIndex - i;
 					}
-					prevCarerIndex = MemoPad.CaretIndex;
+					prevCaretIndex = MemoPad.CaretIndex;
 					prevLineIndex = line;
 				}
 			}
@@ -559,7 +559,7 @@ namespace SYRIREL
 
 		private void ResetPrevCaretIndex()
 		{
-			prevCarerIndex = prevLineIndex = 0;
+			prevCaretIndex = prevLineIndex = 0;
 		}
 
 
@@ -567,7 +567,7 @@ namespace SYRIREL
 		{
 			if (e.Modifiers == Keys.Control && e.KeyCode >= Keys.NumPad0 && e.KeyCode <= Keys.NumPad9)
 			{
-				int num = (int)e.KeyCode - 96;  // NumPad0の定数が96
+				int num = e.KeyCode - Keys.NumPad0;
 				SendKeys.Send(String.Format("^{0}", num));
 			}
 			ResetAutoFocus();
@@ -577,7 +577,7 @@ namespace SYRIREL
 		private void OnMemoDragEnter(Object sender, DragEventArgs e)
 		{
 			e.Effect = (e.Data.GetDataPresent(DataFormats.FileDrop) ||
-			            e.Data.GetDataPresent("text/x-moz-url") ||
+			            e.Data.GetDataPresent(BrowserTool.x_moz_url) ||
 			            e.Data.GetDataPresent(DataFormats.UnicodeText)) ? e.AllowedEffect : DragDropEffects.None;
 		}
 
@@ -607,7 +607,7 @@ namespace SYRIREL
 					}
 				}
 			}
-			else if (e.Data.GetDataPresent("text/x-moz-url"))
+			else if (e.Data.GetDataPresent(BrowserTool.x_moz_url))
 			{
 				var  inTexts = BrowserTool.GetDragDropData(e);
 				if (inTexts.Length > 0)
@@ -757,9 +757,9 @@ namespace SYRIREL
 						    (SearchRegex.Options    != inRex.Options))
 						{
 							SearchRegex = inRex;
-							MemoPad.Document.WatchPatterns.Register(new WatchPattern(30, inRex));
+							MemoPad.Document.WatchPatterns.Register(new WatchPattern(MemoSetTool.search_result_marking, inRex));
 						}
-						GotoSelection2(result.Begin, result.End);
+						GotoSelectionAndFocus(result.Begin, result.End);
 						return FindResult.Success;
 					}
 				}
@@ -797,9 +797,9 @@ namespace SYRIREL
 						    (SearchRegex.Options    != inRex.Options))
 						{
 							SearchRegex = inRex;
-							MemoPad.Document.WatchPatterns.Register(new WatchPattern(30, inRex));
+							MemoPad.Document.WatchPatterns.Register(new WatchPattern(MemoSetTool.search_result_marking, inRex));
 						}
-						GotoSelection2(result.End, result.Begin);
+						GotoSelectionAndFocus(result.End, result.Begin);
 						return FindResult.Success;
 					}
 				}
@@ -988,7 +988,7 @@ namespace SYRIREL
 			String  text = ExpandEnvironment(inText);
 
 			int     index = -1, select = 0;
-			text = rex_env2.Replace(text,
+			text = rex_env_caret.Replace(text,
 			                        delegate(Match m)
 			                        {
 										if (index == -1)
@@ -996,7 +996,7 @@ namespace SYRIREL
 											index = m.Index;
 											if (m.Groups[2].Length > 0)
 											{
-												String result = rex_env4.Replace(m.Groups[2].Value, "$1");
+												String result = rex_env_escape.Replace(m.Groups[2].Value, "$1");
 													select = result.Length;
 												return result;
 											}
@@ -1035,7 +1035,7 @@ namespace SYRIREL
 		}
 
 
-		public void GotoSelection2(int begin, int end)
+		public void GotoSelectionAndFocus(int begin, int end)
 		{
 			MemoPad.Document.SetSelection(begin, end);
 			ScrollToCaret();
@@ -1046,7 +1046,7 @@ namespace SYRIREL
 		private String ExpandEnvironment(String inText)
 		{
 			DateTime now = DateTime.Now;
-			return rex_env1.Replace(inText,
+			return rex_env.Replace(inText,
 			                        delegate(Match m) 
 			                        {
 			                        	try
@@ -1099,11 +1099,11 @@ namespace SYRIREL
 		{
 			if (arg.Length > 0)
 			{
-				String[]  stra = rex_env3.Split(arg);
+				String[]  stra = rex_env_split.Split(arg);
 				if (stra.Length == 2)
 				{
 					for (int i = 0; i < 2; i++)
-					 	stra[i] = rex_env4.Replace(stra[i], "$1");
+					 	stra[i] = rex_env_escape.Replace(stra[i], "$1");
 					Regex rex = RegexTool.CreateRegex(stra[0]);
 					if (rex != null)
 						return rex.Replace(source, stra[1]);
@@ -1227,7 +1227,7 @@ namespace SYRIREL
 					lines[i] = MemoPad.Document.GetLineContent(i);
 				MemoPad.Document.Replace(String.Join(eol, lines), 0, MemoPad.Document.Length);
 
-				if (SaveFile2())
+				if (WriteFile())
 				{
 					MemoPad.ClearHistory();
 					MemoPad.Document.IsDirty = false;
@@ -1249,7 +1249,7 @@ namespace SYRIREL
 			if (encode_index != index)
 			{
 				encode_index = index;
-				if (SaveFile2())  // 文字コード変更は即保存する（バイナリで処理されダーティをもたないから）
+				if (WriteFile())  // 文字コード変更は即保存する（バイナリで処理されダーティをもたないから）
 				{
 					MemoPad.ClearHistory();
 					MemoPad.Document.IsDirty = false;
@@ -1418,11 +1418,11 @@ namespace SYRIREL
 
 				if (SearchRegex != null)
 				{
-					MemoPad.Document.WatchPatterns.Register(new WatchPattern(30, SearchRegex));
+					MemoPad.Document.WatchPatterns.Register(new WatchPattern(MemoSetTool.search_result_marking, SearchRegex));
 				}
-				else if (MemoPad.Document.WatchPatterns.Get(30) != null)
+				else if (MemoPad.Document.WatchPatterns.Get(MemoSetTool.search_result_marking) != null)
 				{
-					MemoPad.Document.WatchPatterns.Get(30).Pattern = new Regex(String.Empty);
+					MemoPad.Document.WatchPatterns.Get(MemoSetTool.search_result_marking).Pattern = new Regex(String.Empty);
 				}
 
 				AuxFile  aux = (AuxFile)mFile.aux;
@@ -1459,7 +1459,7 @@ namespace SYRIREL
 			if (!MemoPad.IsReadOnly && MemoPad.Document.IsDirty)
 			{
 				const String mes = "{0} を保存{1}";
-				if (SaveFile2())
+				if (WriteFile())
 				{
 					DispMessage(String.Format(mes, mFile.FileName, "しました"));
 					MemoPad.Document.IsDirty = false;
@@ -1475,7 +1475,7 @@ namespace SYRIREL
 		}
 
 
-		private Boolean SaveFile2()
+		private Boolean WriteFile()
 		{
 			String   filepath = mFile.FullPath;
 			Boolean  ret = FileTool.Save(filepath, MemoPad.Text, encode_index);

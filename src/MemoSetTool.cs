@@ -16,7 +16,7 @@ namespace SYRIREL
 		public  static string		all_memo_exts;
 
 		// 検索結果のマーキングID
-		private const int			search_result_marking	=30;
+		public  const int			search_result_marking	=30;
 
 		public static void SetupDictionary()
 		{

@@ -21,23 +21,23 @@ namespace SYRIREL
         {
             string arg = inText;
             prev_options = "";
-            bool rex = false;
+            bool isRegex = false;
             bool splitMask = false;
             bool isQuoted = false;
-            RegexOptions m_options = RegexOptions.None;
+            RegexOptions options = RegexOptions.None;
 
             var m = rex_sopt.Match(arg);
             if (m.Success) {
                 prev_options = m.Groups[1].Value.ToLower();
-                if (!rex && prev_options.Contains("r")
+                if (!isRegex && prev_options.Contains("r")
                     && !prev_options.Contains("n"))
-                        rex = true;
+                        isRegex = true;
 
                 foreach (var c in prev_options) switch (c) {
-                    case 'i': m_options |= RegexOptions.IgnoreCase; break;
-                    case 's': if (rex) { m_options |= RegexOptions.Singleline; } break;
-                    case 'm': if (rex) { m_options |= RegexOptions.Multiline; } break;
-                    case 'b': m_options |= RegexOptions.RightToLeft; break;
+                    case 'i': options |= RegexOptions.IgnoreCase; break;
+                    case 's': if (isRegex) { options |= RegexOptions.Singleline; } break;
+                    case 'm': if (isRegex) { options |= RegexOptions.Multiline; } break;
+                    case 'b': options |= RegexOptions.RightToLeft; break;
                     case 'w': splitMask = true; break;
                     case 'q': isQuoted = true; break;
                     default: continue;
@@ -46,7 +46,7 @@ namespace SYRIREL
             }
 
             arg = arg.Trim();
-            if (!rex) {
+            if (!isRegex) {
                 if (splitMask) {
                     arg = Regex.Replace(arg, @"(?<=[^*\n])\*+", "\0");
                 }
@@ -61,7 +61,7 @@ namespace SYRIREL
 
             try {
                 return new Regex(
-                    arg, m_options,
+                    arg, options,
                     TimeSpan.FromSeconds(Preference.regex_timeout)
                 );
             } catch {}

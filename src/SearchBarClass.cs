@@ -19,7 +19,7 @@ namespace SYRIREL
 		public event NoArgEventHandler			SetAutoFocus;
 		public event NoArgEventHandler			ResetAutoFocus;
 		public event BooleanEventHandler		ShowPanel;
-		public event NoArgEventHandler			SwicthPanel;
+		public event NoArgEventHandler			SwitchPanel;
 		public event MemoFindEventHandler		MemoFind;
 		public event MemoFindEventHandler		MemoFindNext;
 		public event MemoFindEventHandler		MemoFindPrev;
@@ -244,7 +244,7 @@ namespace SYRIREL
 					break;
 				}
 				case CommandType.ShowSearchPanel:
-					SwicthPanel();
+					SwitchPanel();
 					break;
 				case CommandType.RemoveSearchText:
 					SearchTool.RemoveComboItem(SearchCombo.ComboBox);
@@ -395,7 +395,7 @@ namespace SYRIREL
 								case "作成":	eq.element |= SearchElement.added;		break;
 							}
 						}
-						if((byte)eq.element == 0) return FindResult.SyntaxError;// 属性なし
+						if(eq.element == SearchElement.none) return FindResult.SyntaxError;// 属性なし
 						switch(match.Groups["o"].Value)
 						{
 							case "//":

@@ -25,35 +25,35 @@ namespace SYRIREL
 
             byte index = base_klass;
 
-            var reg01 = new Regex(@"^#(keyword|enclosure|line|regex|number),?", RegexOptions.IgnoreCase);
-            var reg02 = new Regex(@"^[mi]+$", RegexOptions.IgnoreCase);
+            var rex_type = new Regex(@"^#(keyword|enclosure|line|regex|number),?", RegexOptions.IgnoreCase);
+            var rex_options = new Regex(@"^[mi]+$", RegexOptions.IgnoreCase);
 
-            List<CharClass> reglist = new List<CharClass>();
+            List<CharClass> klasses = new List<CharClass>();
             foreach (var par in inPars)
             {
                 if (par.pattern.Length == 0) continue;
 
-                var totari = reg01.Match(par.pattern);
+                var match = rex_type.Match(par.pattern);
                 string type;
-                string dataC;
-                if (totari.Success)
+                string data;
+                if (match.Success)
                 {
-                    type = totari.Groups[1].Value.ToLower();
-                    dataC = par.pattern.Substring(totari.Length);
+                    type = match.Groups[1].Value.ToLower();
+                    data = par.pattern.Substring(match.Length);
                 }
                 else
                 {
                     type = "regex";
-                    dataC = par.pattern;
+                    data = par.pattern;
                 }
 
                 switch (type)
                 {
                     case "keyword":
                         {
-                            if (dataC.Length > 0) // キーワード指定
+                            if (data.Length > 0) // キーワード指定
                             {
-                                var cond = dataC.Split(Constants.HLDL); // 0:予約語，1:コンパイル引数
+                                var cond = data.Split(Constants.HLDL); // 0:予約語，1:コンパイル引数
                                 var keywords = new string[] { cond[0] };
                                 var klass = SetColor(inCS, ref index, par.ForeColor, par.BackColor);
                                 var igcase = cond.Length > 1 ? cond[1].ToLower() == "i" : false;
@@ -64,12 +64,12 @@ namespace SYRIREL
 
                     case "enclosure":
                         {
-                            var cond = dataC.Split(Constants.HLDL); //                【0】:開始文字列，【1】:終了文字列，【2】:マルチフラグ、エスケープ文字、大文字小文字確認
+                            var cond = data.Split(Constants.HLDL); //                【0】:開始文字列，【1】:終了文字列，【2】:マルチフラグ、エスケープ文字、大文字小文字確認
 
                             if (cond.Length >= 2)
                             {
                                 var klass = SetColor(inCS, ref index, par.ForeColor, par.BackColor);
-                                var multiline = "";
+                                var escape = "";
                                 var options = "";
 
                                 if (cond.Length > 2)
@@ -77,18 +77,18 @@ namespace SYRIREL
                                     for (int i = 2; i < cond.Length; i++)
                                     {
                                         cond[i] = cond[i].Trim();
-                                        if (reg02.IsMatch(cond[i]))
+                                        if (rex_options.IsMatch(cond[i]))
                                             options = cond[i];
                                         else
-                                            multiline = cond[i];
+                                            escape = cond[i];
                                     }
                                 }
 
                                 var multi = options.ToLower().Contains("m");
                                 var igcase = options.ToLower().Contains("i");
-                                if (multiline.Length > 0)
+                                if (escape.Length > 0)
                                 {
-                                    AddEnclosure(cond[0], cond[1], klass, multi, multiline[0], igcase);
+                                    AddEnclosure(cond[0], cond[1], klass, multi, escape[0], igcase);
                                 }
                                 else
                                 {
@@ -99,9 +99,9 @@ namespace SYRIREL
                         break;
                     case "line":
                         {
-                            if (dataC.Length > 0) // ライン検索
+                            if (data.Length > 0) // ライン検索
                             {
-                                var cond = dataC.Split(Constants.HLDL); // 0:検索文字列，1:コンパイル引数
+                                var cond = data.Split(Constants.HLDL); // 0:検索文字列，1:コンパイル引数
                                 var pattern = cond[0];
                                 var klass = SetColor(inCS, ref index, par.ForeColor, par.BackColor);
                                 var igcase = cond.Length > 1 ? cond[1].ToLower() == "i" : false;
@@ -112,18 +112,18 @@ namespace SYRIREL
 
                     case "regex":
                         {
-                            if (dataC.Length > 0) // 正規表現構文指定
+                            if (data.Length > 0) // 正規表現構文指定
                             {
-                                var regex = RegexTool.CreateRegex(dataC, "ri");
+                                var regex = RegexTool.CreateRegex(data, "ri");
                                 if (regex != null)
                                 {
                                     if (par.fgs[0] != Color.Empty || par.bgs[0] != Color.Empty)
                                         AddRegex(regex, SetColor(inCS, ref index, par.ForeColor, par.BackColor));
                                     if (par.GroupCount > 1)
                                     {
-                                        reglist.Clear();
-                                        for (int i = 1; i < par.GroupCount; i++) reglist.Add(SetColor(inCS, ref index, par.GroupForeColor(i), par.GroupBackColor(i)));
-                                        AddRegex(regex, reglist.ToArray());
+                                        klasses.Clear();
+                                        for (int i = 1; i < par.GroupCount; i++) klasses.Add(SetColor(inCS, ref index, par.GroupForeColor(i), par.GroupBackColor(i)));
+                                        AddRegex(regex, klasses.ToArray());
                                     }
                                 }
                             }
