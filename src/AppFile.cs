@@ -52,12 +52,12 @@ namespace SYRIREL
 			if ( inFiles != null && inFiles.Length > 0 )
 			{
 				System.Text.RegularExpressions.Regex r = CreateRegex( this.exts );
-				List<string> params_ = new List<string>();
+				List<string> paths = new List<string>();
 				foreach ( FileNode n in inFiles )
-					AppFile.Scan( params_, n, this.bfolder, r );
-				if ( !AppFile.Start( params_, this.path, this.options, this.bmulti ) )
+					AppFile.Scan( paths, n, this.bfolder, r );
+				if ( !AppFile.Start( paths, this.path, this.options, this.bmulti ) )
 					return -1;
-				return params_.Count;
+				return paths.Count;
 			}
 			return 0;
 		}
@@ -116,15 +116,15 @@ namespace SYRIREL
 					paths.Add( inNode.FullPath );
 			}
 		}
-		static bool Start( List<string> params_, string p, string o, bool bmulti )
+		static bool Start( List<string> paths, string p, string o, bool bmulti )
 		{
-			if ( params_.Count > 0 )
+			if ( paths.Count > 0 )
 			{
 				if ( bmulti )
-					return AppFile.Start( p, o, string.Join( "\" \"", params_.ToArray() ) );
-				foreach ( string f in params_ )
+					return AppFile.Start( p, o, string.Join( "\" \"", paths.ToArray() ) );
+				foreach ( string f in paths )
 				{
-					if ( params_.Count > 2 )
+					if ( paths.Count > 2 )
 						Thread.Sleep( 25 );
 					if ( !AppFile.Start( p, o, f ) )
 						return false;

@@ -73,10 +73,10 @@ namespace SYRIREL
 		private void StartScrollTimer(ListViewItem inItem)
 		{
 			next = inItem;
-			timer.Change(DELAY, -1);
+			timer.Change(DELAY, System.Threading.Timeout.Infinite);
 		}
 
-		private void StopScrollTimer() => timer.Change(-1, -1);
+		private void StopScrollTimer() => timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
 
 		public void DoResetTracking()

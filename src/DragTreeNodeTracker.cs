@@ -10,12 +10,12 @@ namespace SYRIREL
         private TreeViewEx      mTreeView;
         private TreeNode         prevTree;
         private SolidBrush     brush;
-        private Timer           timer1, timer2;
-        private TreeNode         next1, next2;
+        private Timer           scrollTimer, expandTimer;
+        private TreeNode         scrollNode, expandNode;
         private bool            block;
 
-        private const int       DELAY1 = 50;
-        private const int       DELAY2 = 1000;
+        private const int       SCROLL_DELAY = 50;
+        private const int       EXPAND_DELAY = 1000;
         private const int       ICONW   = 24;
         private const int       MARGIN  = 25;
         private const int       LW      = 2;
@@ -27,26 +27,26 @@ namespace SYRIREL
             SetupBrush();
             InitPrevTree();
 
-            timer1 = new Timer((object s) => {
+            scrollTimer = new Timer((object s) => {
                 if (block) return;
                 block = true;
                 mTreeView.Invoke((MethodInvoker)delegate
                 {
-                    if (next1 != null)
-                        mTreeView.EnsureVisibleWithoutRightScrolling(next1);
+                    if (scrollNode != null)
+                        mTreeView.EnsureVisibleWithoutRightScrolling(scrollNode);
                 });
-                Thread.Sleep(DELAY1);
+                Thread.Sleep(SCROLL_DELAY);
                 block = false;
             });
 
-            timer2 = new Timer((object s) => {
+            expandTimer = new Timer((object s) => {
                 mTreeView.Invoke((MethodInvoker)delegate
                 {
-                    if (next2 != null && IsFolder(next2)
-                        && !next2.IsExpanded && next2.Nodes.Count > 0)
+                    if (expandNode != null && IsFolder(expandNode)
+                        && !expandNode.IsExpanded && expandNode.Nodes.Count > 0)
                     {
-                        next2.Expand();
-                        DrawEnclosureLine(next2);
+                        expandNode.Expand();
+                        DrawEnclosureLine(expandNode);
                     }
                 });
             });
@@ -123,24 +123,24 @@ namespace SYRIREL
 
         private void StartScrollTimer(TreeNode inTree)
         {
-            next1 = inTree;
-            timer1.Change(DELAY1, -1);
+            scrollNode = inTree;
+            scrollTimer.Change(SCROLL_DELAY, Timeout.Infinite);
         }
 
         private void StopScrollTimer()
         {
-            timer1.Change(-1, -1);
+            scrollTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         private void StartExpandTimer(TreeNode inTree)
         {
-            next2 = inTree;
-            timer2.Change(DELAY2, -1);
+            expandNode = inTree;
+            expandTimer.Change(EXPAND_DELAY, Timeout.Infinite);
         }
 
         private void StopExpandTimer()
         {
-            timer2.Change(-1, -1);
+            expandTimer.Change(Timeout.Infinite, Timeout.Infinite);
         }
 
         //------------------------------------------------------------

@@ -94,10 +94,10 @@ namespace SYRIREL
 				ListViewItem li = LV.Items[ e.Item ];
 				MoveCopyParameter mc = (MoveCopyParameter)(li.Tag);
 				string[] t = FileNodeTool.SplitFileName( e.Label, !mc.isFolder );
-				Boolean bCheng = !FileNodeTool.Equ( mc.newExt, t[ 1 ] );
+				Boolean extChanged = !FileNodeTool.Equ( mc.newExt, t[ 1 ] );
 				mc.newTitle = t[ 0 ];
 				mc.newExt = t[ 1 ];
-				if ( bCheng ) li.ImageIndex = this.GetImageIndex( mc );
+				if ( extChanged ) li.ImageIndex = this.GetImageIndex( mc );
 				this.EnableControls();
 			}
 		}

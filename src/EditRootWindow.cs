@@ -194,7 +194,7 @@ namespace SYRIREL
 			}
 			else
 			{
-				this.SelectListItem((ListViewItem)null);
+				this.SelectListItem(null);
 			}
 		}
 		private void SelectListItem(ListViewItem item)

@@ -138,7 +138,7 @@ namespace SYRIREL
 				files.AddRange(inFiles);
 			}
 
-			StringBuilder inPaths = new StringBuilder();
+			StringBuilder paths = new StringBuilder();
 
 			FileTree.BeginUpdate();
 			foreach (FileNode f in files)
@@ -161,8 +161,8 @@ namespace SYRIREL
 					// ゴミ箱へ
 					if (f.Exists)
 					{
-						inPaths.Append(f.FullPath);
-						inPaths.Append("\0");
+						paths.Append(f.FullPath);
+						paths.Append("\0");
 					}
 				}
 			}
@@ -186,12 +186,12 @@ namespace SYRIREL
 			// 履歴リストから削除する
 			History.Remove();
 
-			if (inPaths.Length > 0)
+			if (paths.Length > 0)
 			{
-				inPaths.Append("\0");
+				paths.Append("\0");
 
 				// 一気に削除する
-				MoveFilesToTrash(inPaths.ToString());
+				MoveFilesToTrash(paths.ToString());
 			}
 
 			// お気に入り削除
@@ -238,7 +238,6 @@ namespace SYRIREL
 			}
 
 			// ダイアログの表示
-			FileNode[] files;
 			if (mcs.Exists(x => { return (x.mode == MoveCopyMode.Replace); }))
 			{
 				mWin.OnDispError("重複項目が見つかりました");
@@ -408,15 +407,15 @@ namespace SYRIREL
 		public static bool RenameFile(FileNode inFile, string title, string ext)
 		{
 			string ntitle = FileTool.SafeFileName(title);
-			string ntran = FileTool.SafeFileName(ext);
-			bool extChanged = inFile.Ext != ntran;
+			string next = FileTool.SafeFileName(ext);
+			bool extChanged = inFile.Ext != next;
 
 			if ((inFile.Title != ntitle) || extChanged)
 			{
 				// ここでリネームファイル名の文字列を作成
 				// これで名称変更を行う
-				string temp;
-				if (RenameCommon(inFile, ntitle, ntran, out temp))
+				string msg;
+				if (RenameCommon(inFile, ntitle, next, out msg))
 				{
 					// リネーム後の処理
 					PostRename(inFile, extChanged);
@@ -446,7 +445,7 @@ namespace SYRIREL
 						// 変更不許可なので表示を戻す
 						PanelMgr.DispName();
 					}
-					mWin.OnDispError($"{temp}エラー:{inFile.FileName}");
+					mWin.OnDispError($"{msg}エラー:{inFile.FileName}");
 				}
 			}
 			return false;
@@ -543,7 +542,7 @@ namespace SYRIREL
 		}
 
 		// リネームのリスト反映
-		public static void PostRename2(FileNode parent)
+		public static void PostRenameList(FileNode parent)
 		{
 			Sort(parent, null, true);
 			SearchPanel.RenameList(null);

@@ -34,8 +34,7 @@ namespace SYRIREL
 		}
 		public static string Load(string inPath)
 		{
-			int secret;
-			return Load(inPath, out secret);
+			return Load(inPath, out _);
 		}
 		public static bool Save(string inPath, string inText, int index)
 		{
@@ -332,8 +331,7 @@ namespace SYRIREL
 		}
 		public static string GetFileLength(FileNode inFile, bool about)
 		{
-			long secret;
-			return GetFileLength(inFile, about, out secret);
+			return GetFileLength(inFile, about, out _);
 		}
 		public static long GetFileLengthL(string inPath)
 		{

@@ -194,7 +194,7 @@ namespace SYRIREL
         private void OnListAreaDragEnter(object sender, DragEventArgs e)
         {
             DragTool.ImageDragEnter();
-            e.Effect = e.Data.GetDataPresent("text/x-moz-url") || e.Data.GetDataPresent(DataFormats.FileDrop) ?
+            e.Effect = e.Data.GetDataPresent(BrowserTool.x_moz_url) || e.Data.GetDataPresent(DataFormats.FileDrop) ?
                 e.AllowedEffect : DragDropEffects.None;
         }
 
@@ -202,14 +202,14 @@ namespace SYRIREL
         {
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                var ypt = new Point();
-                ListViewItem lvi = ListArea.tracker.GetTargetListItem(e, out ypt);
+                var pt = new Point();
+                ListViewItem lvi = ListArea.tracker.GetTargetListItem(e, out pt);
                 if (lvi == null)
                 {
                     FileNodeTool.EnableMoveCopy(mFile.FullPath, (string[])e.Data.GetData(DataFormats.FileDrop, false), e);
                     return;
                 }
-                if (ListArea.tracker.IsOtherListItem(lvi, ypt))
+                if (ListArea.tracker.IsOtherListItem(lvi, pt))
                 {
                     if (lvi != null)
                     {
@@ -241,10 +241,10 @@ namespace SYRIREL
 
             if (e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                Point ypt = ListArea.PointToClient(new Point(e.X, e.Y));
-                ListViewItem yLI = ListArea.GetItemAt(ypt.X, ypt.Y);
-                FileNode yFile = yLI != null ? ((FileNode)yLI.Tag).Mother : mFile;
-                var added = await MoveCopyFiles(yFile, (string[])e.Data.GetData(DataFormats.FileDrop, false), e.Effect);
+                Point pt = ListArea.PointToClient(new Point(e.X, e.Y));
+                ListViewItem lvi = ListArea.GetItemAt(pt.X, pt.Y);
+                FileNode target = lvi != null ? ((FileNode)lvi.Tag).Mother : mFile;
+                var added = await MoveCopyFiles(target, (string[])e.Data.GetData(DataFormats.FileDrop, false), e.Effect);
                 if (added.Length > 0)
                 {
                     ((AuxFolder)mFile.aux).AddSelects(added, -1);
@@ -300,7 +300,7 @@ namespace SYRIREL
                         SearchTool.InsertPattern(PatternCombo.ComboBox, c);
                         break;
                     case CommandType.Rename:
-                        ListArea.StratLabelEdit();
+                        ListArea.StartLabelEdit();
                         break;
                     case CommandType.NewFolder:
                     case CommandType.NewMemo:
@@ -338,55 +338,55 @@ namespace SYRIREL
             }
             await Task.Run(() =>
             {
-                FileNode yFile;
-                foreach (ListViewItem yLI in items)
+                FileNode file;
+                foreach (ListViewItem lvi in items)
                 {
-                    yFile = (FileNode)yLI.Tag;
-                    string old_name = yFile.FileName;
+                    file = (FileNode)lvi.Tag;
+                    string old_name = file.FileName;
                     string new_name;
                     if (inType == CommandType.ExecRename)
                     {
-                        new_name = renamer.Execute(old_name, yFile);
+                        new_name = renamer.Execute(old_name, file);
                     }
                     else
                     {
-                        if (yLI.SubItems[0].Tag == null) continue;
-                        new_name = (string)yLI.SubItems[0].Tag;
+                        if (lvi.SubItems[0].Tag == null) continue;
+                        new_name = (string)lvi.SubItems[0].Tag;
                     }
                     if (FileNodeTool.Equ(old_name, new_name))
                     {
-                        this.Invoke((MethodInvoker)(() => { DispResult(yLI, "変化なし"); }));
+                        this.Invoke((MethodInvoker)(() => { DispResult(lvi, "変化なし"); }));
                         count_equ++;
                     }
                     else if (mFile.Items.Exists(f => FileNodeTool.Equ(f.FileName, new_name)))
                     {
-                        this.Invoke((MethodInvoker)(() => { DispResult(yLI, "重複エラー"); }));
+                        this.Invoke((MethodInvoker)(() => { DispResult(lvi, "重複エラー"); }));
                         count_err++;
                     }
                     else
                     {
-                        string[] names = FileNodeTool.SplitFileName(new_name, yFile.IsFile);
-                        bool b = !FileNodeTool.Equ(yFile.Ext, names[1]);
+                        string[] names = FileNodeTool.SplitFileName(new_name, file.IsFile);
+                        bool b = !FileNodeTool.Equ(file.Ext, names[1]);
                         string msg;
-                        if (FileNodeTool.RenameCommon(yFile, names[0], names[1], out msg))
+                        if (FileNodeTool.RenameCommon(file, names[0], names[1], out msg))
                         {
                             this.Invoke((MethodInvoker)(() =>
                             {
-                                FileNodeTool.PostRename(yFile, b);
+                                FileNodeTool.PostRename(file, b);
                                 if (b)
                                 {
-                                    if (yLI.ImageIndex != yFile.ImageIndex) yLI.ImageIndex = yFile.ImageIndex;
-                                    if (yLI.ForeColor != yFile.ForeColor) yLI.ForeColor = yFile.ForeColor;
+                                    if (lvi.ImageIndex != file.ImageIndex) lvi.ImageIndex = file.ImageIndex;
+                                    if (lvi.ForeColor != file.ForeColor) lvi.ForeColor = file.ForeColor;
                                 }
-                                yLI.Text = new_name;
-                                yLI.SubItems[0].Tag = old_name;
-                                DispResult(yLI, inType == CommandType.ExecRename ? "リネーム" : "復元");
+                                lvi.Text = new_name;
+                                lvi.SubItems[0].Tag = old_name;
+                                DispResult(lvi, inType == CommandType.ExecRename ? "リネーム" : "復元");
                             }));
                             count_ok++;
                         }
                         else
                         {
-                            this.Invoke((MethodInvoker)(() => { DispResult(yLI, $"{msg}エラー"); }));
+                            this.Invoke((MethodInvoker)(() => { DispResult(lvi, $"{msg}エラー"); }));
                             count_err++;
                         }
                     }
@@ -403,7 +403,7 @@ namespace SYRIREL
                     this.Invoke((MethodInvoker)(() =>
                     {
                         if (ListArea.sorter.Column == 0) ListArea.SetSort(0, SortOrder.Ascending);
-                        FileNodeTool.PostRename2(mFile);
+                        FileNodeTool.PostRenameList(mFile);
                     }));
                 });
 
@@ -512,7 +512,7 @@ namespace SYRIREL
                 new []
                 {
                     inFile.FileName,
-                    FileTool.GetFileLength(inFile, Preference.filer_aboutsize,  out long yLen),
+                    FileTool.GetFileLength(inFile, Preference.filer_aboutsize,  out long len),
                     FileTool.GetModifiedDate(thePath),
                     FileTool.GetAddedDate(thePath),
                     "-"
@@ -522,7 +522,7 @@ namespace SYRIREL
                 ForeColor = inFile.tree.ForeColor,
                 Tag = inFile
             };
-            lvi.SubItems[1].Tag = yLen;
+            lvi.SubItems[1].Tag = len;
             return lvi;
         }
 
@@ -550,10 +550,10 @@ namespace SYRIREL
                 ListViewItem lvi;
                 ListViewItem sel = null;
                 List<ListViewItem> items = new List<ListViewItem>();
-                foreach (FileNode xFile in mFile.Items)
+                foreach (FileNode file in mFile.Items)
                 {
-                    items.Add(lvi = NewListViewItem(xFile));
-                    lvi.Selected = aux.selects.Contains(xFile);
+                    items.Add(lvi = NewListViewItem(file));
+                    lvi.Selected = aux.selects.Contains(file);
                     if (lvi.Selected) sel = lvi;
                 }
                 ListArea.BeginUpdate();

@@ -33,7 +33,7 @@ namespace SYRIREL
 		private const int HDF_STRING = 0x4000;
 		private const int HDF_SORTUP = 0x400;
 		private const int HDF_SORTDOWN = 0x200;
-		private const int LVM_GETHEADER = 0x1000 + 31;
+		private const int LVM_GETHEADER = LVM_FIRST + 31;
 		private const int HDM_GETITEM = 4619;
 		private const int HDM_SETITEM = 4620;
 		private const int EM_SETSEL = 0xB1;
@@ -80,10 +80,10 @@ namespace SYRIREL
 			tracker = new DragListViewItemTracker(this);
 		}
 
-		private new const int LVM_FIRST = 0x1000;
+		private const int LVM_FIRST = 0x1000;
 		private const int LVM_GETEDITCONTROL = LVM_FIRST + 24;
 		[DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Ansi)]
-		private static extern IntPtr SendMessage(IntPtr hWnd, Int32 msg, Int32 len, IntPtr order);
+		private static extern IntPtr SendMessage(IntPtr hWnd, Int32 msg, Int32 wParam, IntPtr lParam);
 
 		public void Setup(int type, int[] inColumns, int[] inOrders, EventHandler xEvent, EventHandler yEvent)
 		{
@@ -323,9 +323,9 @@ namespace SYRIREL
 
 		protected override void OnBeforeLabelEdit(LabelEditEventArgs e)
 		{
-			IntPtr resultPtr = SendMessage(Handle, LVM_GETEDITCONTROL, 0, IntPtr.Zero);
-			int o = Path.GetFileNameWithoutExtension(this.Items[e.Item].Text).Length;
-			SendMessage(resultPtr, EM_SETSEL, 0, (IntPtr)o);
+			IntPtr hEdit = SendMessage(Handle, LVM_GETEDITCONTROL, 0, IntPtr.Zero);
+			int pos = Path.GetFileNameWithoutExtension(this.Items[e.Item].Text).Length;
+			SendMessage(hEdit, EM_SETSEL, 0, (IntPtr)pos);
 		}
 		protected override void OnAfterLabelEdit(LabelEditEventArgs e)
 		{
@@ -337,7 +337,7 @@ namespace SYRIREL
 
 			SetAutoFocus();
 		}
-		public void StratLabelEdit()
+		public void StartLabelEdit()
 		{
 			ResetAutoFocus();
 			LabelEdit = true;
@@ -431,16 +431,16 @@ namespace SYRIREL
 		{
 			FileNode node;
 			string name;
-			bool flag1 = (inFile == null || inFile.IsFolder), flag2 = false;
+			bool all = (inFile == null || inFile.IsFolder), updated = false;
 
 			BeginUpdate();
 			foreach (ListViewItem item in Items)
 			{
 				node = (FileNode)item.Tag;
 
-				if (flag1 || node == inFile)
+				if (all || node == inFile)
 				{
-					flag2 = true;
+					updated = true;
 
 					if (item.ImageIndex != node.ImageIndex)
 						item.ImageIndex = node.ImageIndex;
@@ -451,12 +451,12 @@ namespace SYRIREL
 					if (item.ToolTipText != (name = node.FullPath))
 						item.ToolTipText = name;
 
-					if (!flag1)
+					if (!all)
 						break;
 				}
 			}
 
-			if (flag2 && sorter.Column == 0)
+			if (updated && sorter.Column == 0)
 				SetSort(0, SortOrder.Ascending);
 
 			EndUpdate();
@@ -500,8 +500,8 @@ namespace SYRIREL
 		{
 			BeginUpdate();
 
-			foreach (object item in Items)
-				((ListViewItem)item).Selected = true;
+			foreach (ListViewItem item in Items)
+				item.Selected = true;
 
 			EndUpdate();
 

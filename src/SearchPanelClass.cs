@@ -33,10 +33,10 @@ namespace SYRIREL
 
         public void Setup(EventHandler yEvent)
         {
-            EventHandler comeEvent = new EventHandler(OnCommandClick);
+            EventHandler ev = new EventHandler(OnCommandClick);
 
             //ListArea
-            ListArea.Setup(0, Preference.search_columns, Preference.search_orders, comeEvent, yEvent);
+            ListArea.Setup(0, Preference.search_columns, Preference.search_orders, ev, yEvent);
             ListArea.StartDragDrop += new FileDragEventHandler(this.StartDragDrop);
             ListArea.DragEnter += new DragEventHandler(OnListAreaDragEnter);
             ListArea.QueryContinueDrag += new QueryContinueDragEventHandler(OnListAreaQueryContinueDrag);
@@ -114,7 +114,7 @@ namespace SYRIREL
                     ListArea.SelectAll();
                     break;
                 case CommandType.Rename:
-                    ListArea.StratLabelEdit();
+                    ListArea.StartLabelEdit();
                     break;
                     //その他、ありえない
             }

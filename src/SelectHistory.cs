@@ -153,13 +153,11 @@ namespace SYRIREL
             if (enable && inFile != null)
             {
                 int             index;
-                int             sel;
 
                 index = hList.IndexOf(inFile);
-                sel   = index;
-                if (index >= 0 && sel <= selected)
+                if (index >= 0 && index <= selected)
                 {
-                    hList.RemoveAt(sel);
+                    hList.RemoveAt(index);
                     selected--;
                 }
                 RemoveUpper(selected + 1);

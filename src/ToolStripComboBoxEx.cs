@@ -142,7 +142,7 @@ namespace SYRIREL
         {
             //remove event handler to avoid the memory leaks of removing controls
             base.OnUnsubscribeControlEvents(control);
-            ComboBox comboBox = (ComboBox)control as ComboBox;
+            ComboBox comboBox = (ComboBox)control;
             comboBox.KeyUp -= new KeyEventHandler(OnKeyUpEx);
             comboBox.KeyPress -= new KeyPressEventHandler(OnKeyPressEx);
             comboBox.SelectedIndexChanged -= new System.EventHandler(OnSelectedIndexChangedEx);

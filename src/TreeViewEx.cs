@@ -31,7 +31,7 @@ namespace SYRIREL
         }
 
         [DllImport("user32.dll", EntryPoint = "SendMessage", CharSet = CharSet.Ansi)]
-        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, int len, IntPtr order);
+        private static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, IntPtr lParam);
 
         [DllImport("user32.dll", EntryPoint = "SendMessage")]
         private static extern int SendMessage(IntPtr hWnd, int wMsg, int wParam, int lParam);
@@ -237,7 +237,7 @@ namespace SYRIREL
         {
             DragTool.ImageDragEnter();
             drgevent.Effect =
-            drgevent.Data.GetDataPresent("text/x-moz-url") ||
+            drgevent.Data.GetDataPresent(BrowserTool.x_moz_url) ||
             drgevent.Data.GetDataPresent(DataFormats.FileDrop) ? drgevent.AllowedEffect : DragDropEffects.None;
         }
 
@@ -512,10 +512,10 @@ namespace SYRIREL
             {
                 if (AuxBase.IsFolder(Preference.file_select_aux))
                 {
-                    var workNow = (AuxFolder)tgtFile.aux;
-                    var workFile = (AuxFolder)Preference.file_select_aux;
-                    FileNodeTool.DeserializeFilerSelection(tgtFile, workFile);
-                    workNow.Merge(workFile);
+                    var nowAux = (AuxFolder)tgtFile.aux;
+                    var savedAux = (AuxFolder)Preference.file_select_aux;
+                    FileNodeTool.DeserializeFilerSelection(tgtFile, savedAux);
+                    nowAux.Merge(savedAux);
                 }
                 else
                 {
@@ -592,11 +592,11 @@ namespace SYRIREL
         private void LoadTree(TreeNodeCollection inNodes, FileNode inFile)
         {
             var node = NewTree(inFile);
-            string inPath = inFile.FullPath;
+            string path = inFile.FullPath;
             if (inNodes != null) inNodes.Add(node);
             if (Preference.bookmarks_path.Count > 0)
             {
-                var index = Preference.bookmarks_path.IndexOf(inPath);
+                var index = Preference.bookmarks_path.IndexOf(path);
                 if (index >= 0)
                 {
                     Preference.bookmarks_filenode.Add(inFile);
@@ -606,7 +606,7 @@ namespace SYRIREL
             if (inFile.IsFolder)
             {
                 foreach (var file in inFile.Items) LoadTree(node.Nodes, file);
-                if (Preference.file_expand.Exists(inPath1 => inPath1 == inPath)) node.Expand();
+                if (Preference.file_expand.Exists(p => p == path)) node.Expand();
             }
         }
 

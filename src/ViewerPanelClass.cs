@@ -205,22 +205,22 @@ namespace SYRIREL
         private void SetZoomMenu(FileNode inFile)
         {
             AuxFile a = (AuxFile)mFile.aux;
-            int g;
+            int scale;
             if (a.viewer_scale != -1)
             {
-                g = a.viewer_scale;
+                scale = a.viewer_scale;
             }
             else
             {
-                g = (Preference.viewer_inherit ? Preference.viewer_inherit_scale : Preference.viewer_initial_scale);
+                scale = (Preference.viewer_inherit ? Preference.viewer_inherit_scale : Preference.viewer_initial_scale);
             }
-            if (g != ZoomMenu.SelectedIndex)
+            if (scale != ZoomMenu.SelectedIndex)
             {
                 block = true;
-                ZoomMenu.SelectedIndex = g;
+                ZoomMenu.SelectedIndex = scale;
                 block = false;
             }
-            ResizeCanvas(g);
+            ResizeCanvas(scale);
         }
 
         //canvasの破棄
@@ -245,8 +245,8 @@ namespace SYRIREL
                 {
                     this.Invoke(new MethodInvoker(() =>
                     {
-                        AuxFile g = (AuxFile)mFile.aux;
-                        PB.SetScroll(new Point(g.viewer_x, g.viewer_y));
+                        AuxFile aux = (AuxFile)mFile.aux;
+                        PB.SetScroll(new Point(aux.viewer_x, aux.viewer_y));
                     }));
                 }, null, 50, Timeout.Infinite);
 
@@ -261,12 +261,12 @@ namespace SYRIREL
 
         public void SaveFile()
         {
-            AuxFile g = (AuxFile)mFile.aux;
-            g.viewer_x = PB.Scroll_X.Value;
-            g.viewer_y = PB.Scroll_Y.Value;
+            AuxFile aux = (AuxFile)mFile.aux;
+            aux.viewer_x = PB.Scroll_X.Value;
+            aux.viewer_y = PB.Scroll_Y.Value;
 
             //基準スケールに設定
-            Preference.viewer_inherit_scale = g.viewer_scale = ZoomMenu.SelectedIndex;
+            Preference.viewer_inherit_scale = aux.viewer_scale = ZoomMenu.SelectedIndex;
         }
 
         public void ClearContent()
