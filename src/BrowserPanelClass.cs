@@ -72,11 +72,11 @@ namespace SYRIREL
 		{
 			Browser2.CoreWebView2InitializationCompleted += OnCoreWebView2InitializationCompleted;
 
-			CoreWebView2EnvironmentOptions ed_op = new CoreWebView2EnvironmentOptions();
+			CoreWebView2EnvironmentOptions options = new CoreWebView2EnvironmentOptions();
 			string[] ext = Directory.GetDirectories(Preference.path_dir_webview2_extensions);
-			if (0 < ext.Length) ed_op.AreBrowserExtensionsEnabled = true;
+			if (0 < ext.Length) options.AreBrowserExtensionsEnabled = true;
 
-			CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, Preference.path_dir_webview2_cache, ed_op);
+			CoreWebView2Environment env = await CoreWebView2Environment.CreateAsync(null, Preference.path_dir_webview2_cache, options);
 			DispMessage("WebView2を初期化中");
 			await Browser2.EnsureCoreWebView2Async(env);
 		}
@@ -170,12 +170,12 @@ namespace SYRIREL
 							Browser2.Stop();
 							EnableControls(false);
 						}
-						else Browser2.Refresh();
+						else Browser2.Reload();
 						break;
 					case CommandType.AddFavorite:
-						string inURL = Browser2.Source.IsFile ?
+						string url = Browser2.Source.IsFile ?
 							Uri.UnescapeDataString(Browser2.Source.AbsolutePath).Replace('/', Path.DirectorySeparatorChar) : Browser2.Source.AbsoluteUri;
-						NewFavorite(GetFavoriteFileTitle(), inURL);
+						NewFavorite(GetFavoriteFileTitle(), url);
 						break;
 					case CommandType.NavigateBrowser: Navigate(); break;
 				}
@@ -298,7 +298,7 @@ namespace SYRIREL
 						case CommandType.NextPage: item.Enabled = Browser2.CanGoForward; break;
 						case CommandType.HomePage: item.Enabled = !busy; break;
 						case CommandType.ReloadBrowser:
-							item.ImageIndex = (busy ? 25 : 2);
+							item.ImageIndex = (int)(busy ? IconType24.Stop : IconType24.Refresh);
 							item.ToolTipText = busy ? "中止" : "更新";
 							break;
 						case CommandType.AddFavorite: item.Enabled = !busy; break;

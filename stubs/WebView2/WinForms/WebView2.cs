@@ -88,16 +88,6 @@ namespace Microsoft.Web.WebView2.WinForms
 		public void Reload() => core?.Reload();
 		public void Stop() => core?.Stop();
 
-		/// <summary>
-		/// Reloads the page and repaints. Declared with 'new' (not as an override) so
-		/// that only callers holding a WebView2 reload, never WinForms' own repaints.
-		/// </summary>
-		public new void Refresh()
-		{
-			Reload();
-			base.Refresh();
-		}
-
 		/// <summary>Kept only: dropping files on the page does nothing here.</summary>
 		public bool AllowExternalDrop { get; set; } = true;
 
