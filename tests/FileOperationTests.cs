@@ -9,7 +9,7 @@ using static SYRIREL.Tests.TestApp;
 
 namespace SYRIREL.Tests
 {
-	// ジョブ 10～15, 25：新規作成，名前の変更，ゴミ箱，移動とコピー，名前のコピー，起動，一括リネーム
+	// 新規作成，名前の変更，ゴミ箱，移動とコピー，名前のコピー，起動，一括リネーム
 	public class FileOperationTests
 	{
 		static string MakeTree( string root )

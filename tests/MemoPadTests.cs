@@ -11,7 +11,7 @@ using static SYRIREL.Tests.TestApp;
 
 namespace SYRIREL.Tests
 {
-	// ジョブ 16～21：メモパッド（開く・編集・保存，整形，状態バー，定型句，URL とドロップ，検索バー）とその規則
+	// メモパッド（開く・編集・保存，整形，状態バー，定型句，URL とドロップ，検索バー）とその規則
 	public class MemoPadTests
 	{
 		static byte[] Bytes( Encoding enc, bool bom, string text )
@@ -102,7 +102,7 @@ namespace SYRIREL.Tests
 		}
 
 		[Fact]
-		public void Job16_OpenEditSaveReload_KeepsEncodingLineEndsAndOffersOutsideChanges()
+		public void OpenEditSaveReload_KeepsEncodingLineEndsAndOffersOutsideChanges()
 		{
 			Run( () =>
 			{
@@ -162,7 +162,7 @@ namespace SYRIREL.Tests
 		}
 
 		[Fact]
-		public void Job17_FormatCommands_ChangeTheSelection()
+		public void FormatCommands_ChangeTheSelection()
 		{
 			Run( () =>
 			{
@@ -195,7 +195,7 @@ namespace SYRIREL.Tests
 		}
 
 		[Fact]
-		public void Job18_StatusBar_WrapMemoSetLineEndAndEncodingRewriteTheFile()
+		public void StatusBar_WrapMemoSetLineEndAndEncodingRewriteTheFile()
 		{
 			Run( () =>
 			{
@@ -241,7 +241,7 @@ namespace SYRIREL.Tests
 		}
 
 		[Fact]
-		public void Job19_Phrases_InsertCreateEditRemove()
+		public void Phrases_InsertCreateEditRemove()
 		{
 			Run( () =>
 			{
@@ -282,7 +282,7 @@ namespace SYRIREL.Tests
 		}
 
 		[Fact]
-		public void Job20_Urls_OpenInBrowserPanelOrDefaultBrowser_SearchWeb_AndDrops()
+		public void Urls_OpenInBrowserPanelOrDefaultBrowser_SearchWeb_AndDrops()
 		{
 			Run( () =>
 			{
@@ -318,7 +318,7 @@ namespace SYRIREL.Tests
 				DataObject files = new DataObject( DataFormats.FileDrop,
 					new string[] { Path.Combine( dir, "d2.txt" ), Path.Combine( dir, "p.png" ), Path.Combine( dir, "d1.txt" ) } );
 				DataObject url = new DataObject();
-				url.SetData( "text/x-moz-url", new MemoryStream( Encoding.Unicode.GetBytes( "https://x.y/\nTitle" ) ) );
+				url.SetData( BrowserTool.x_moz_url, new MemoryStream( Encoding.Unicode.GetBytes( "https://x.y/\nTitle" ) ) );
 				foreach ( DataObject d in new DataObject[] { files, url, new DataObject( DataFormats.UnicodeText, "|text" ) } )
 				{
 					Call( mp, "OnMemoDragDrop", mp.MemoPad, new DragEventArgs( d, 0, 0, 0, DragDropEffects.Copy, DragDropEffects.Copy ) );
@@ -329,7 +329,7 @@ namespace SYRIREL.Tests
 		}
 
 		[Fact]
-		public void Job21_SearchBar_FindReplaceClearOptionsAndReadOnly()
+		public void SearchBar_FindReplaceClearOptionsAndReadOnly()
 		{
 			Run( () =>
 			{

@@ -10,7 +10,7 @@ using static SYRIREL.Tests.TestApp;
 
 namespace SYRIREL.Tests
 {
-	// ジョブ 7～9, 23, 24：ブックマーク，ルート，パネル，全体検索，リスト
+	// ブックマーク，ルート，パネル，全体検索，リスト
 	public class NavigationSearchTests
 	{
 		static string P( params string[] parts ) => Path.Combine( parts );

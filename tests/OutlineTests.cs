@@ -7,7 +7,7 @@ using static SYRIREL.Tests.TestApp;
 
 namespace SYRIREL.Tests
 {
-	// ジョブ 22：アウトライン
+	// アウトライン
 	public class OutlineTests
 	{
 		static void Key( AzukiControl pad, Keys keys )

@@ -8,7 +8,7 @@ using static SYRIREL.Tests.TestApp;
 
 namespace SYRIREL.Tests
 {
-	// ジョブ 3：設定ウィンドウ
+	// 設定ウィンドウ
 	public class PrefWindowTests
 	{
 		// MainWindow が開いた設定ウィンドウを操作して閉じる

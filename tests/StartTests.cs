@@ -7,7 +7,7 @@ using static SYRIREL.Tests.TestApp;
 
 namespace SYRIREL.Tests
 {
-	// ジョブ 1, 2, 4～6：起動，終了と復元，選択の表示，ナビゲーション
+	// 起動，終了と復元，選択の表示，ナビゲーション
 	public class StartTests
 	{
 		static string MakeTree( string root )

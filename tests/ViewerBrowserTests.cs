@@ -12,7 +12,7 @@ using static SYRIREL.Tests.TestApp;
 
 namespace SYRIREL.Tests
 {
-	// ジョブ 26（画像ビューア）と 27（ブラウザパネル）
+	// 画像ビューアとブラウザパネル
 	public class ViewerBrowserTests
 	{
 		// 3x2 の赤い WebP（cwebp -lossless）
