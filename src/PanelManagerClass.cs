@@ -455,8 +455,14 @@ namespace SYRIREL
 		{
 			block	=true;
 			DispName();
-			await DispContent(inPanel);
-			block	=false;
+			try
+			{
+				await DispContent(inPanel);
+			}
+			finally
+			{
+				block	=false;
+			}
 		}
 
 		// 名称を表示する

@@ -93,6 +93,12 @@ namespace SYRIREL.Tests
 				Pump( () => w.PanelMgr.NowFile.FileName == "sub" );
 				Call( w, "DoCommand", CommandType.GotoParent );
 				Pump( () => w.PanelMgr.NowFile.FullPath == root );
+
+				// 外で消されたファイルのあるフォルダを表示しても，次の選択が表示される
+				File.Delete( Path.Combine( root, "sub", "b.txt" ) );
+				w.FileTree.SelectTree( Node( Path.Combine( root, "sub" ) ) );
+				w.FileTree.SelectTree( Node( Path.Combine( root, "p.png" ) ) );
+				Pump( () => w.PanelMgr.NowPanel == PanelType.Viewer );
 				w.Close();
 			} );
 		}
